@@ -13,7 +13,7 @@ using Autodesk.Revit.Attributes;
 
 using DORRENO.Revit.COBie.COBieExtension.Contacts;
 using DORRENO.Revit.COBie.COBieExtension.Settings;
-using DORRENO.Revit.COBie.COBieExtension.Settings.ParamList;
+using static DORRENO.Revit.COBie.COBieExtension.Settings.ParamList;
 using DORRENO.Revit.COBie.COBieExtension.ZoneManager;
 #endregion
 

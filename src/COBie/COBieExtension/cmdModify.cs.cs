@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows.Interop;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using DORRENO.Revit.COBie.COBieExtension.Common;
 using DORRENO.Revit.COBie.COBieExtension.Modify;
 using Autodesk.Revit.UI;
 

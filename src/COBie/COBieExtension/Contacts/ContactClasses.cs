@@ -33,6 +33,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
             Zip,
             Country,
             Classification,
+            Nothing,
         }
         public delegate void ValueChangeHandler(ContactField sender, string oldValue, string newValue);
 

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using DORRENO.Revit.COBie.COBieExtension.Helpers;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

@@ -1,16 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using DORRENO.Revit.COBie.COBieExtension.About;
-using DORRENO.Revit.COBie.COBieExtension.Checklists;
-using DORRENO.Revit.COBie.COBieExtension.Debugging;
 using DORRENO.Revit.COBie.COBieExtension.Export;
-using DORRENO.Revit.COBie.COBieExtension.Forms;
-using DORRENO.Revit.COBie.COBieExtension.Popups;
 using DORRENO.Revit.COBie.COBieExtension.Settings;
-using DORRENO.Revit.COBie.COBieExtension.StagingDataGrid;
-using DORRENO.Revit.COBie.COBieExtension.StagingDataGrid.ErrorStage;
-using DORRENO.Revit.COBie.COBieExtension.StagingDataGrid.NewDataManager;
-using DORRENO.Revit.COBie.COBieExtension.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
