@@ -415,6 +415,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     td.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
                     td.TitleAutoPrefix = false;
                     td.Show();
+                    message = "Export encountered an isolated storage exception and did not complete:\n" + isoex.ToString();
+                    fw.Close();
 
                 } catch (Exception ex) {
                     SharedData.Log.AddLine("Caught general exception in export block:\n" + ex.ToString(), modCode);
@@ -559,11 +561,11 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             // From code
             SetCellValue(fw, Sht, "ExternalSystem", currRow, RevitInfo, ref errorCols);
             SetCellValue(fw, Sht, "ExternalProjectObject", currRow, "IfcProject", ref errorCols);
-            SetCellValue(fw, Sht, "ExternalProjectIdentifier", currRow, Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateProjectLevelGUID(RevDoc.Document, Autodesk.Revit.DB.IFC.IFCProjectLevelGUIDType.Building), ref errorCols);
+            SetCellValue(fw, Sht, "ExternalProjectIdentifier", currRow, Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateProjectLevelGUID(RevDoc.Document, Autodesk.Revit.DB.IFC.IFCProjectLevelGUIDType.Project), ref errorCols);
             SetCellValue(fw, Sht, "ExternalSiteObject", currRow, "IfcSite", ref errorCols);
             SetCellValue(fw, Sht, "ExternalSiteIdentifier", currRow, Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateProjectLevelGUID(RevDoc.Document, Autodesk.Revit.DB.IFC.IFCProjectLevelGUIDType.Site), ref errorCols);
             SetCellValue(fw, Sht, "ExternalFacilityObject", currRow, "IfcBuilding", ref errorCols);
-            SetCellValue(fw, Sht, "ExternalFacilityIdentifier", currRow, Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateProjectLevelGUID(RevDoc.Document, Autodesk.Revit.DB.IFC.IFCProjectLevelGUIDType.Project), ref errorCols);
+            SetCellValue(fw, Sht, "ExternalFacilityIdentifier", currRow, Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateProjectLevelGUID(RevDoc.Document, Autodesk.Revit.DB.IFC.IFCProjectLevelGUIDType.Building), ref errorCols);
 
             fw.SaveSheet(Sht);
 
@@ -1287,8 +1289,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
         }
 
         /// <summary>
-        /// Zones come from the zone manager, not from model elements. They use the same
-        /// delimited-list or unique-lines layout setting as systems.
+        /// Zones come from the zone manager, not from model elements. They use the zone setting for
+        /// a delimited list or unique lines.
         /// </summary>
         private Exception ExportZone(xlConnector.FileWrapper fw, string Sht, WriteModes mode) {
             if (Sht == null) {
@@ -1301,7 +1303,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                 currRow = fw.GetLastUsedCell(Sht) + 1;
             }
 
-            Settings.SettingsNames.ListOptions loMethod = SharedData.myXS.SettingVM.SettingMgr.Names.ListOptionComponents;
+            Settings.SettingsNames.ListOptions loMethod = SharedData.myXS.SettingVM.SettingMgr.Names.ListOptionZones;
 
             // The zone list is built from the document each time this runs.
             ZoneManager.ZoneManagerVM zmVM = new ZoneManager.ZoneManagerVM(RevDoc.Document, null);

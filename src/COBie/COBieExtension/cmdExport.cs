@@ -94,6 +94,20 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 // This starts as the add-in's folder; a template file name is joined onto it
                 // below.
                 string templateFile = System.IO.Path.GetDirectoryName(typeof(cmdExport).Assembly.Location);
+                #region Revit Setup
+                RevDoc = commandData.Application.ActiveUIDocument;
+                RevitInfo = RevDoc.Application.Application.VersionName + ", Build: " + RevDoc.Application.Application.VersionBuild;
+                // The parameter map must load without errors, because every sheet resolves its
+                // column parameters through it. It is built before the settings are read, since
+                // loading them reads the map.
+                SharedData.ParamMap = new ParameterMap(RevDoc.Document);
+                if (SharedData.ParamMap.LoadErrors.Count > 0)
+                {
+                    message = "Failed to load parameter map, export could not be completed.";
+                    return Result.Failed;
+                }
+                #endregion
+
                 if (SharedData.myXS == null || SharedData.myXS.SettingVM == null)
                     SharedData.myXS = new COBieXS(commandData.Application.ActiveUIDocument);
 
@@ -168,19 +182,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
                             message = "Template was not found, no export could be created.";
                             return Result.Failed;
                         }
-                    }
-                    #endregion
-
-                    #region Revit Setup
-                    RevDoc = commandData.Application.ActiveUIDocument;
-                    RevitInfo = RevDoc.Application.Application.VersionName + ", Build: " + RevDoc.Application.Application.VersionBuild;
-                    // The parameter map must load without errors, because every sheet resolves its
-                    // column parameters through it.
-                    SharedData.ParamMap = new ParameterMap(RevDoc.Document);
-                    if (SharedData.ParamMap.LoadErrors.Count > 0)
-                    {
-                        message = "Failed to load parameter map, export could not be completed.";
-                        return Result.Failed;
                     }
                     #endregion
 
@@ -1165,7 +1166,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             foreach (ZoneData c in zmvm.Zones)
             {
                 //ID is not from the Revit model
-                switch (SharedData.myXS.SettingVM.SettingMgr.Names.ListOptionComponents)
+                switch (SharedData.myXS.SettingVM.SettingMgr.Names.ListOptionZones)
                 {
                     case SettingsNames.ListOptions.AsDelimitedList:
                         SetCellValue(Sht, "Name", row, c.Name, ref errorColumns);

@@ -328,7 +328,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
                 System.Xml.XmlAttribute ndSValue = xDoc.CreateAttribute("Value");
                 // The room option is written as "Value". On load it only decides whether the
-                // category counts as a room (AsRoom); the enum value itself is not kept.
+                // category counts as a room (Room); the enum value itself is not kept.
                 ndSValue.InnerText = catData.RoomOption.ToString();
                 ndCategorySetting.Attributes.Append(ndSValue);
 
@@ -602,7 +602,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 // asRoom just below.
                 CategoryData catData = new CategoryData(catName, defOption, allOption, runOption);
 
-                if (roomOption == CategoryData.RoomOptionTypes.AsRoom)
+                if (roomOption == CategoryData.RoomOptionTypes.Room)
                     catData.asRoom = true;
                 else
                     catData.asRoom = false;

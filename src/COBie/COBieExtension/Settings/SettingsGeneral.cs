@@ -288,10 +288,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             }
         }
 
-        /// <summary>
-        /// This setter does not set isDirty, so changing only the template does not mark settings
-        /// as changed.
-        /// </summary>
         public bool USTemplate
         {
             get { return _usTemp; }
@@ -300,6 +296,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 if (_usTemp != value)
                 {
                     _usTemp = value;
+                    isDirty = true;
                     OnPropertyChanged("USTemplate");
                     OnPropertyChanged("UKTemplate");
                 }
@@ -314,6 +311,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 if (_usTemp == value)
                 {
                     _usTemp = !value;
+                    isDirty = true;
                     OnPropertyChanged("USTemplate");
                     OnPropertyChanged("UKTemplate");
                 }

@@ -396,8 +396,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
       /// <summary>
       /// Changing the standard also changes the display text and whether the override field is
-      /// enabled, so all three are raised together. This path does not set isDirty, unlike the unit
-      /// setters.
+      /// enabled, so all three are raised together.
       /// </summary>
       public MeasurementStandards MeasurementStandard
       {
@@ -410,6 +409,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             if (_standard != value)
             {
                _standard = value;
+               isDirty = true;
                OnPropertyChanged("MeasurementStandard");
                OnPropertyChanged("MeasurementStandardDisplay");
                OnPropertyChanged("AllowMeasurementOverride");
@@ -435,6 +435,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                if (GetMeasurementDisplay(ms) == value && _standard != ms)
                {
                   _standard = ms;
+                  isDirty = true;
                   OnPropertyChanged("MeasurementStandard");
                   OnPropertyChanged("MeasurementStandardDisplay");
                   OnPropertyChanged("AllowMeasurementOverride");
@@ -483,7 +484,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             if (_measureName != value)
             {
                _measureName = value;
-
+               isDirty = true;
                OnPropertyChanged("MeasurementOverride");
             }
          }

@@ -36,7 +36,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             }
 
         /// <summary>
-        /// Each category takes its preset AllMepOption: AsRoom maps to a room, and any other option
+        /// Each category takes its preset AllMepOption: Room maps to a room, and any other option
         /// maps to a space.
         /// </summary>
         private void btn_SpacesMEP_Click(object sender, RoutedEventArgs e)
@@ -45,7 +45,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
             foreach (CategoryData cat in s.CategorySettings)
                 {
-                if (cat.AllMepOption == AssignAsOptions.AsRoom)
+                if (cat.AllMepOption == CategoryData.RoomOptionTypes.Room)
                     cat.asRoom = true;
                 else
                     cat.asRoom = false;
@@ -53,7 +53,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             }
 
         /// <summary>
-        /// Same mapping using MepRunOption: only AsRoom gives a room.
+        /// Same mapping using MepRunOption: only Room gives a room.
         /// </summary>
         private void btn_MEPRuns_Click(object sender, RoutedEventArgs e)
             {
@@ -61,7 +61,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
             foreach (CategoryData cat in s.CategorySettings)
                 {
-                if (cat.MepRunOption == AssignAsOptions.AsRoom)
+                if (cat.MepRunOption == CategoryData.RoomOptionTypes.Room)
                     cat.asRoom = true;
                 else
                     cat.asRoom = false;
@@ -69,7 +69,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             }
 
         /// <summary>
-        /// Restores each category from DefaultOption; every value other than AsRoom becomes a
+        /// Restores each category from DefaultOption; every value other than Room becomes a
         /// space.
         /// </summary>
         private void btn_Default_Click(object sender, RoutedEventArgs e)
@@ -78,7 +78,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
             foreach (CategoryData cat in s.CategorySettings)
                 {
-                if (cat.DefaultOption == AssignAsOptions.AsRoom)
+                if (cat.DefaultOption == CategoryData.RoomOptionTypes.Room)
                     cat.asRoom = true;
                 else
                     cat.asRoom = false;

@@ -120,9 +120,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 try
                 {
                     XmlDocument newDoc = myVM.SettingMgr.GetXml();
-                    SharedData.myXS.XSMgr.setFieldData(SharedData.XSSettingsName, newDoc.OuterXml, "Store Settings in Extensible Storage");
                     // Clean runs only after the write to extensible storage succeeds. A failed
-                    // write leaves isDirty set, so the close prompt will still offer to save.
+                    // write (setFieldData returns false) leaves isDirty set, so the close prompt
+                    // will still offer to save.
+                    if (!SharedData.myXS.XSMgr.setFieldData(SharedData.XSSettingsName, newDoc.OuterXml, "Store Settings in Extensible Storage"))
+                        throw new InvalidOperationException("The settings could not be written to the project's extensible storage.");
                     myVM.SettingMgr.Clean();
                 }
                 catch (Exception ex)
@@ -410,9 +412,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                         }
                     case MessageBoxResult.No:
                         {
-                            //setup the settings back to the base, 
+                            //setup the settings back to the base (the last saved settings, or
+                            //the defaults when none were saved), clean, with new pages over them,
                             //so that it's not leaving backing settings below.
-                            myVM.SettingMgr.SetFromXml(SharedData.myXS.GetWizardXml());
+                            myVM.Initialize(SharedData.myXS.RevDoc, SharedData.myXS.GetWizardXml());
                             break;
                         }
                     case MessageBoxResult.Cancel:
@@ -428,6 +431,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
             //Reset to the default view.
             myVM.SelectPage(SharedData.Pages.General);
+            // The cached view model outlives this window; unbinding releases its page controls so
+            // that the next settings window can host them.
+            this.DataContext = null;
         }
     }
 }

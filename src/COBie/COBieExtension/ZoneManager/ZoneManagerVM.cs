@@ -183,7 +183,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 		{
 			get
 			{
-				return SharedData.myXS.RefMgr.GetReference(RevDoc.Application.Username).ContactEmail;
+				return SharedData.myXS.RefMgr.GetReference(RevDoc.Application.Username)?.ContactEmail ?? string.Empty;
 			}
 		}
 
@@ -438,8 +438,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
 		private void zoneSelChange(ZoneData sender, bool NewSelectionState)
 		{
-			// A zone and a space are never left selected together.
-			if (SelectedSpace != null)
+			// A zone and a space are never left selected together: selecting a zone deselects the
+			// space, while the zone that a space's selection deselects leaves that space alone.
+			if (NewSelectionState && SelectedSpace != null)
 				SelectedSpace.IsSelected = false;
 
 			HighlightChange();
@@ -457,7 +458,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
 		private void spaceSelChange(SpaceData sender, bool NewSelectionState)
 		{
-			if (SelectedZone != null)
+			if (NewSelectionState && SelectedZone != null)
 				SelectedZone.IsSelected = false;
 
 

@@ -1,0 +1,147 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+
+namespace DORRENO.Revit.COBie.COBieExtension.Contacts
+{
+    /// <summary>
+    /// Interaction logic for Wnd_Contacts.xaml. Edits the given view model in place; the caller
+    /// stores it when the window returns true and myVM.isDirty is set.
+    /// </summary>
+    public partial class Wnd_Contacts : Window
+    {
+        /// <summary>
+        /// Read by the caller after the window closes.
+        /// </summary>
+        public ContactDialogVM myVM { get; private set; }
+
+        // The listed contact being edited; null while a new contact is being created.
+        private Contact _editTarget = null;
+
+        public Wnd_Contacts(ContactDialogVM vm)
+        {
+            InitializeComponent();
+            myVM = vm;
+            cmb_ImportMode.ItemsSource = Enum.GetValues(typeof(ContactDialogVM.ImportMode));
+            cmb_ImportMode.SelectedItem = ContactDialogVM.ImportMode.AddIgnore;
+            this.DataContext = myVM;
+        }
+
+        private void btn_Add_Click(object sender, RoutedEventArgs e)
+        {
+            _editTarget = null;
+            myVM.EditingContact = new Contact(string.Empty, string.Empty, string.Empty, string.Empty, null);
+            myVM.EditMode = true;
+        }
+
+        private void btn_Edit_Click(object sender, RoutedEventArgs e)
+        {
+            // A copy is edited, so Discard leaves the listed contact as it was.
+            _editTarget = lst_Contacts.SelectedItem as Contact;
+            if (_editTarget == null)
+                return;
+            myVM.EditingContact = _editTarget.Clone();
+            myVM.EditMode = true;
+        }
+
+        private void btn_Delete_Click(object sender, RoutedEventArgs e)
+        {
+            Contact c = lst_Contacts.SelectedItem as Contact;
+            if (c == null)
+                return;
+            myVM.Contacts.Remove(c);
+            myVM.isDirty = true;
+        }
+
+        private void btn_Save_Click(object sender, RoutedEventArgs e)
+        {
+            Contact c = myVM.EditingContact;
+            // An empty creator is shown as the default choice; store what is shown.
+            if (string.IsNullOrEmpty(c.Creator.Value))
+                c.Creator.Value = myVM.SelectedCreator;
+            foreach (ContactField f in c.RequiredFields)
+            {
+                ValidationResult res = new ContactValidator() { ValidatingField = f }.Validate(f.Value, CultureInfo.CurrentCulture);
+                if (!res.IsValid)
+                {
+                    MessageBox.Show(res.ErrorContent.ToString(), "Contact", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            }
+            if (_editTarget == null)
+                myVM.Contacts.Add(c);
+            else
+                _editTarget.CloneFromExisting(c);
+            myVM.isDirty = true;
+            btn_Discard_Click(sender, e);
+            lst_Contacts.Items.Refresh();
+        }
+
+        private void btn_Discard_Click(object sender, RoutedEventArgs e)
+        {
+            _editTarget = null;
+            myVM.EditingContact = null;
+            myVM.EditMode = false;
+        }
+
+        private void btn_Claim_Click(object sender, RoutedEventArgs e)
+        {
+            // Links the current Revit user to this contact; it also becomes the default creator,
+            // which the caller stores as this user's reference.
+            Contact c = lst_Contacts.SelectedItem as Contact;
+            if (c == null)
+                return;
+            SharedData.myXS.RefMgr.AllReferences.Add(new ContactReference(SharedData.myXS.RefMgr.RevitUserName, c.EmailText));
+            cmb_DefaultCreator.SelectedValue = c.EmailText;
+            myVM.isDirty = true;
+        }
+
+        private void btn_Detach_Click(object sender, RoutedEventArgs e)
+        {
+            ContactReference cRef = SharedData.myXS.RefMgr.GetReference(SharedData.myXS.RefMgr.RevitUserName);
+            if (cRef == null)
+                return;
+            SharedData.myXS.RefMgr.AllReferences.Remove(cRef);
+            cmb_DefaultCreator.SelectedIndex = -1;
+            myVM.isDirty = true;
+        }
+
+        private void cmb_DefaultCreator_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The first selection comes from the binding while the window loads, not from the user.
+            if (IsLoaded)
+                myVM.isDirty = true;
+        }
+
+        private void btn_Import_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog dlg = new OpenFileDialog();
+            dlg.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
+            if (dlg.ShowDialog(this) != true)
+                return;
+            Exception ex = myVM.ImportContacts(File.ReadAllText(dlg.FileName), (ContactDialogVM.ImportMode)cmb_ImportMode.SelectedItem);
+            // A failed import keeps the contacts read before the failure, so the list may still
+            // have changed.
+            myVM.isDirty = true;
+            if (ex != null)
+                MessageBox.Show(ex.Message, "Import Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private void btn_Export_Click(object sender, RoutedEventArgs e)
+        {
+            SaveFileDialog dlg = new SaveFileDialog();
+            dlg.Filter = "XML Files (*.xml)|*.xml";
+            if (dlg.ShowDialog(this) != true)
+                return;
+            myVM.GetXml().Save(dlg.FileName);
+        }
+
+        private void btn_OK_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}
