@@ -88,7 +88,7 @@ namespace COBieExample
                 // Under Mono a command stops at its first WPF window (or browser link): there is
                 // no WPF here to show it.
                 Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                Console.WriteLine("Stopped: " + inner.GetType().Name + ": " + inner.Message);
+                Console.WriteLine("Stopped (no WPF window or link opens here): " + inner.GetType().Name + ": " + inner.Message);
                 Console.WriteLine("Message: " + message);
                 return 2;
             }

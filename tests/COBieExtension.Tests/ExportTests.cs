@@ -50,7 +50,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             MEPSystem sys = Fill(doc.Add(new MEPSystem { Name = "SA-1" }), "System", "SA-1", "Category", "Description");
             for (int i = 1; i <= 3; i++)
             {
-                FamilyInstance door = Fill(doc.Add(new FamilyInstance(type) { Name = "Door 900", LevelId = l1.Id, Room = office }), "Component", "D" + i, "Description", "Space", "Length", "Area");
+                FamilyInstance door = Fill(doc.Add(new FamilyInstance(type) { Name = "Door 900", LevelId = l1.Id, Room = office }), "Component", "D" + i, "Description", "Length", "Area");
+                door.AddParameter(SharedData.ParamMap.GetParamName("COBie.Component.Space"), StorageType.String, "101 Office");
                 door.BoundingBox = new BoundingBoxXYZ { Min = new XYZ(i, 0, 0), Max = new XYZ(i + 1, 0.5, 7) };
                 if (i == 3) door.AddParameter(SharedData.ParamMap.GetParamName("COBie"), StorageType.Integer, 0);
                 else sys.Elements.Insert(door);
@@ -69,9 +70,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             zones.SaveTempData();
             Assert.Null(xs.SaveZones(zones));
 
-            // The exporters read the stored data back, as in a later session.
+            // The exporters read the stored data back, as in a later session. Nothing is stored
+            // for the settings, so they are the defaults; WizardVM.Initialize would reach them
+            // through SetFromXml, which names WPF's MessageBox.
             SharedData.myXS = new COBieXS(uidoc);
-            SettingManager settings = SharedData.myXS.SettingVM.SettingMgr;
+            SettingManager settings = new SettingManager();
+            settings.InitializeAttributes(uidoc);
+            SharedData.myXS.SettingVM = new WizardVM { SettingMgr = settings };
             settings.Attributes.catData.Single(c => c.Cat == BuiltInCategory.OST_Doors).ParamLists
                 .Single(l => l.ParamType == ParamList.ParameterTypes.Type).Params.Single(p => p.ParamName == "Fire Rating").IsChecked = true;
             settings.Names.ListOptionZones = SettingsNames.ListOptions.AsUniqueLines;
@@ -196,6 +201,20 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             return book;
         }
 
+        private static void AssertNoErrors(Exception[] errors)
+        {
+            Assert.Equal(new string[errors.Length], errors.Select(e => e == null ? null : e.Message));
+        }
+
+        /// <summary>
+        /// SetCellValue drops one underscore from each end of a value.
+        /// </summary>
+        private static string AsWritten(string value)
+        {
+            if (value.StartsWith("_")) value = value.Substring(1);
+            return value.EndsWith("_") ? value.Substring(0, value.Length - 1) : value;
+        }
+
         private static string[] Column(List<Dictionary<string, string>> rows, string header)
         {
             return rows.Select(r => r[header]).ToArray();
@@ -210,8 +229,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             Assert.Equal("Ops Co", book["Contact"][1]["Company"]);
             Dictionary<string, string> facility = book["Facility"].Single();
             Assert.Equal("Demo HQ", facility["Name"]);
-            Assert.Equal(ExporterIFCUtils.CreateProjectLevelGUID(doc, IFCProjectLevelGUIDType.Project), facility["ExternalProjectIdentifier"]);
-            Assert.Equal(ExporterIFCUtils.CreateProjectLevelGUID(doc, IFCProjectLevelGUIDType.Building), facility["ExternalFacilityIdentifier"]);
+            Assert.Equal(AsWritten(ExporterIFCUtils.CreateProjectLevelGUID(doc, IFCProjectLevelGUIDType.Project)), facility["ExternalProjectIdentifier"]);
+            Assert.Equal(AsWritten(ExporterIFCUtils.CreateProjectLevelGUID(doc, IFCProjectLevelGUIDType.Building)), facility["ExternalFacilityIdentifier"]);
             Assert.Equal(new[] { "L1", "L2" }, Column(book["Floor"], "Name"));
             Assert.Equal(new[] { "101 Office", "201 Plant" }, Column(book["Space"], "Name"));
             Assert.Equal(new[] { "L1", "L2" }, Column(book["Space"], "FloorName"));
@@ -225,7 +244,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             // D3's COBie flag is off.
             Assert.Equal(new[] { "D1", "D2" }, Column(book["Component"], "Name"));
             Assert.Equal(new[] { "Door 900", "Door 900" }, Column(book["Component"], "TypeName"));
-            Assert.Equal(new[] { "D1 Space", "D2 Space" }, Column(book["Component"], "Space"));
+            Assert.Equal(new[] { "101 Office", "101 Office" }, Column(book["Component"], "Space"));
             Dictionary<string, string> attribute = book["Attribute"].Single();
             Assert.Equal("Fire Rating", attribute["Name"]);
             Assert.Equal("Type", attribute["SheetName"]);
@@ -239,7 +258,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             UIDocument uidoc = NewProject("ExportDomain");
             string path = NewWorkbook("Domain");
 
-            Assert.All(ExportWithDomainExporter(uidoc, path, Overwrite), Assert.Null);
+            AssertNoErrors(ExportWithDomainExporter(uidoc, path, Overwrite));
 
             Dictionary<string, List<Dictionary<string, string>>> book = ReadBook(path);
             AssertModelSheets(book, uidoc.Document);
@@ -260,7 +279,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             UIDocument uidoc = NewProject("ExportCmd");
             string path = NewWorkbook("Cmd");
 
-            Assert.All(ExportWithCmdExport(uidoc, path), Assert.Null);
+            AssertNoErrors(ExportWithCmdExport(uidoc, path));
 
             Dictionary<string, List<Dictionary<string, string>>> book = ReadBook(path);
             AssertModelSheets(book, uidoc.Document);
@@ -274,7 +293,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             string path = NewWorkbook("Append");
             ExportWithDomainExporter(uidoc, path, Overwrite);
 
-            Assert.All(ExportWithDomainExporter(uidoc, path, Append), Assert.Null);
+            AssertNoErrors(ExportWithDomainExporter(uidoc, path, Append));
 
             Dictionary<string, List<Dictionary<string, string>>> book = ReadBook(path);
             Assert.Equal(new[] { "L1", "L2", "L1", "L2" }, Column(book["Floor"], "Name"));

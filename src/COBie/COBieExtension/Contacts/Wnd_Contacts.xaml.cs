@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.IO;
 using System.Windows;
@@ -122,7 +124,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
             dlg.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
             if (dlg.ShowDialog(this) != true)
                 return;
+            List<Contact> before = myVM.Contacts.ToList();
             Exception ex = myVM.ImportContacts(File.ReadAllText(dlg.FileName), (ContactDialogVM.ImportMode)cmb_ImportMode.SelectedItem);
+            // Imported contacts come from XML, so they are subscribed to reference changes here.
+            foreach (Contact c in myVM.Contacts.Except(before))
+                c.SetupRefMgrSubscription(SharedData.myXS.RefMgr);
             // A failed import keeps the contacts read before the failure, so the list may still
             // have changed.
             myVM.isDirty = true;

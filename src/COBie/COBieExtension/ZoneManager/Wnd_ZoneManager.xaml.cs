@@ -66,8 +66,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             if (myVM.ShowPreview)
             {
 
-                // This transaction is committed, not rolled back, so the view, the material and
-                // the floor type changes are written to the document.
+                // This transaction is committed inside cmdZones' transaction group, which is rolled
+                // back when the window closes, so the view, the material and the floor type changes
+                // do not stay in the document.
                 using (Transaction t = new Transaction(Doc, "Temp Mods"))
                 {
                     t.Start();
