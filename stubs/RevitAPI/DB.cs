@@ -25,12 +25,10 @@ namespace Autodesk.Revit.DB
 
     public class XYZ
     {
-        public static readonly XYZ Zero = new XYZ(0, 0, 0);
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double X { get; private set; }
         public double Y { get; private set; }
         public double Z { get; private set; }
-        public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
     }
 
     public class BoundingBoxXYZ
@@ -71,8 +69,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Curve> _items = new List<Curve>();
         public void Append(Curve c) { _items.Add(c); }
-        public int Size { get { return _items.Count; } }
-        public bool IsEmpty { get { return _items.Count == 0; } }
+        internal int Count { get { return _items.Count; } }
         public IEnumerator<Curve> GetEnumerator() { return _items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -124,25 +121,13 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CategorySet : IEnumerable<Category>
-    {
-        private readonly List<Category> _items = new List<Category>();
-        public bool Insert(Category c) { if (_items.Contains(c)) return false; _items.Add(c); return true; }
-        public int Size { get { return _items.Count; } }
-        public bool IsEmpty { get { return _items.Count == 0; } }
-        public bool Contains(Category c) { return _items.Contains(c); }
-        public IEnumerator<Category> GetEnumerator() { return _items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
+    /// <summary>The categories selected when a command's availability is asked (none here).</summary>
+    public class CategorySet { }
 
     public class ElementSet : IEnumerable<Element>
     {
         private readonly List<Element> _items = new List<Element>();
         public bool Insert(Element e) { if (_items.Contains(e)) return false; _items.Add(e); return true; }
-        public bool Erase(Element e) { return _items.Remove(e); }
-        public int Size { get { return _items.Count; } }
-        public bool IsEmpty { get { return _items.Count == 0; } }
-        public bool Contains(Element e) { return _items.Contains(e); }
         public IEnumerator<Element> GetEnumerator() { return _items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -151,73 +136,14 @@ namespace Autodesk.Revit.DB
 
     public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area, UT_Volume, UT_Angle, UT_Number, UT_Currency }
 
-    public enum DisplayUnitType
-    {
-        DUT_UNDEFINED = -2, DUT_CUSTOM = -1,
-        DUT_METERS = 0, DUT_CENTIMETERS, DUT_MILLIMETERS, DUT_DECIMAL_FEET, DUT_FEET_FRACTIONAL_INCHES,
-        DUT_FRACTIONAL_INCHES, DUT_DECIMAL_INCHES, DUT_METERS_CENTIMETERS,
-        DUT_SQUARE_FEET, DUT_SQUARE_INCHES, DUT_SQUARE_METERS, DUT_SQUARE_CENTIMETERS, DUT_SQUARE_MILLIMETERS,
-        DUT_SQUARE_KILOMETERS, DUT_ACRES, DUT_HECTARES,
-        DUT_CUBIC_FEET, DUT_CUBIC_INCHES, DUT_CUBIC_METERS, DUT_CUBIC_CENTIMETERS, DUT_CUBIC_MILLIMETERS, DUT_LITERS,
-        DUT_DECIMAL_DEGREES, DUT_RADIANS, DUT_GENERAL, DUT_CURRENCY
-    }
-
-    /// <summary>
-    /// Values are stored in internal units: feet, square feet, cubic feet, radians.
-    /// </summary>
     public static class UnitUtils
     {
-        private const double Ft = 0.3048;
-        private static double Factor(DisplayUnitType u)
-        {
-            switch (u)
-            {
-                case DisplayUnitType.DUT_METERS: return Ft;
-                case DisplayUnitType.DUT_CENTIMETERS: return Ft * 100;
-                case DisplayUnitType.DUT_MILLIMETERS: return Ft * 1000;
-                case DisplayUnitType.DUT_METERS_CENTIMETERS: return Ft;
-                case DisplayUnitType.DUT_DECIMAL_FEET:
-                case DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES: return 1;
-                case DisplayUnitType.DUT_DECIMAL_INCHES:
-                case DisplayUnitType.DUT_FRACTIONAL_INCHES: return 12;
-                case DisplayUnitType.DUT_SQUARE_FEET: return 1;
-                case DisplayUnitType.DUT_SQUARE_INCHES: return 144;
-                case DisplayUnitType.DUT_SQUARE_METERS: return Ft * Ft;
-                case DisplayUnitType.DUT_SQUARE_CENTIMETERS: return Ft * Ft * 1e4;
-                case DisplayUnitType.DUT_SQUARE_MILLIMETERS: return Ft * Ft * 1e6;
-                case DisplayUnitType.DUT_SQUARE_KILOMETERS: return Ft * Ft * 1e-6;
-                case DisplayUnitType.DUT_ACRES: return 1.0 / 43560;
-                case DisplayUnitType.DUT_HECTARES: return Ft * Ft * 1e-4;
-                case DisplayUnitType.DUT_CUBIC_FEET: return 1;
-                case DisplayUnitType.DUT_CUBIC_INCHES: return 1728;
-                case DisplayUnitType.DUT_CUBIC_METERS: return Ft * Ft * Ft;
-                case DisplayUnitType.DUT_CUBIC_CENTIMETERS: return Ft * Ft * Ft * 1e6;
-                case DisplayUnitType.DUT_CUBIC_MILLIMETERS: return Ft * Ft * Ft * 1e9;
-                case DisplayUnitType.DUT_LITERS: return Ft * Ft * Ft * 1e3;
-                case DisplayUnitType.DUT_DECIMAL_DEGREES: return 180 / Math.PI;
-                case DisplayUnitType.DUT_RADIANS:
-                case DisplayUnitType.DUT_GENERAL:
-                case DisplayUnitType.DUT_CURRENCY: return 1;
-                default: throw new ArgumentException("Unit " + u + " cannot be converted.");
-            }
-        }
-        public static double ConvertFromInternalUnits(double value, DisplayUnitType displayUnit) { return value * Factor(displayUnit); }
-        public static double ConvertToInternalUnits(double value, DisplayUnitType displayUnit) { return value / Factor(displayUnit); }
-        public static double Convert(double value, DisplayUnitType from, DisplayUnitType to) { return value / Factor(from) * Factor(to); }
-
         /// <summary>Catalog name of a unit type, e.g. UT_Area gives "AREA"; undefined kinds throw.</summary>
         public static string GetTypeCatalogString(UnitType unitType)
         {
             if (unitType == UnitType.UT_Undefined || unitType == UnitType.UT_Custom || !Enum.IsDefined(typeof(UnitType), unitType))
                 throw new ArgumentException("Unit type " + unitType + " has no catalog string.");
             return unitType.ToString().Substring(3).ToUpperInvariant();
-        }
-
-        public static string GetTypeCatalogString(DisplayUnitType displayUnit)
-        {
-            if (displayUnit == DisplayUnitType.DUT_UNDEFINED || displayUnit == DisplayUnitType.DUT_CUSTOM || !Enum.IsDefined(typeof(DisplayUnitType), displayUnit))
-                throw new ArgumentException("Display unit " + displayUnit + " has no catalog string.");
-            return displayUnit.ToString().Substring(4);
         }
     }
 
@@ -235,16 +161,14 @@ namespace Autodesk.Revit.DB
     public class Parameter
     {
         internal object Value;
-        internal Parameter(Element owner, Definition def, StorageType st, ElementId id, BuiltInParameter bip, bool shared)
+        internal Parameter(Definition def, StorageType st, ElementId id, BuiltInParameter bip)
         {
-            Element = owner; Definition = def; StorageType = st; Id = id; BuiltIn = bip; IsShared = shared;
+            Definition = def; StorageType = st; Id = id; BuiltIn = bip;
         }
-        public Element Element { get; private set; }
         public Definition Definition { get; private set; }
         public StorageType StorageType { get; private set; }
         public ElementId Id { get; private set; }
         internal BuiltInParameter BuiltIn { get; private set; }
-        public bool IsShared { get; private set; }
         public bool IsReadOnly { get; set; }
         public bool HasValue { get { return Value != null; } }
 
@@ -252,20 +176,6 @@ namespace Autodesk.Revit.DB
         public int AsInteger() { return StorageType == StorageType.Integer && Value != null ? (int)Value : 0; }
         public double AsDouble() { return StorageType == StorageType.Double && Value != null ? (double)Value : 0.0; }
         public ElementId AsElementId() { return StorageType == StorageType.ElementId ? (Value as ElementId ?? ElementId.InvalidElementId) : ElementId.InvalidElementId; }
-
-        /// <summary>Text of the value as the host shows it: numbers as stored, ids as the element name.</summary>
-        public string AsValueString()
-        {
-            switch (StorageType)
-            {
-                case StorageType.Integer: return Value == null ? null : AsInteger().ToString();
-                case StorageType.Double: return Value == null ? null : AsDouble().ToString();
-                case StorageType.ElementId:
-                    Element e = Element == null || Element.Document == null ? null : Element.Document.GetElement(AsElementId());
-                    return e == null ? null : e.Name;
-                default: return AsString();
-            }
-        }
 
         private bool SetValue(StorageType st, object v)
         {
@@ -283,31 +193,19 @@ namespace Autodesk.Revit.DB
     public enum BuiltInParameter
     {
         INVALID = -1,
-        ALL_MODEL_DESCRIPTION = -1010000, ALL_MODEL_MARK, ALL_MODEL_MANUFACTURER, ALL_MODEL_MODEL,
-        ALL_MODEL_TYPE_COMMENTS, ALL_MODEL_INSTANCE_COMMENTS, ALL_MODEL_TYPE_NAME, ALL_MODEL_FAMILY_NAME,
-        ALL_MODEL_URL, ALL_MODEL_COST, KEYNOTE_PARAM, OMNICLASS_CODE, OMNICLASS_DESCRIPTION,
-        UNIFORMAT_CODE, UNIFORMAT_DESCRIPTION, ROOM_NAME, ROOM_NUMBER, ROOM_AREA, ROOM_VOLUME,
-        ROOM_HEIGHT, ROOM_LEVEL_ID, LEVEL_ELEV, FLOOR_ATTR_THICKNESS_PARAM, ELEM_TYPE_PARAM,
-        PROJECT_NAME, PROJECT_NUMBER
+        ALL_MODEL_DESCRIPTION = -1010000, ALL_MODEL_MANUFACTURER, ALL_MODEL_MODEL, ALL_MODEL_COST, KEYNOTE_PARAM,
+        OMNICLASS_CODE, OMNICLASS_DESCRIPTION, UNIFORMAT_CODE, ROOM_HEIGHT, FLOOR_ATTR_THICKNESS_PARAM
     }
 
     internal static class BuiltInParameterNames
     {
         private static readonly Dictionary<BuiltInParameter, string> Names = new Dictionary<BuiltInParameter, string>
         {
-            { BuiltInParameter.ALL_MODEL_DESCRIPTION, "Description" }, { BuiltInParameter.ALL_MODEL_MARK, "Mark" },
-            { BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer" }, { BuiltInParameter.ALL_MODEL_MODEL, "Model" },
-            { BuiltInParameter.ALL_MODEL_TYPE_COMMENTS, "Type Comments" }, { BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, "Comments" },
-            { BuiltInParameter.ALL_MODEL_TYPE_NAME, "Type Name" }, { BuiltInParameter.ALL_MODEL_FAMILY_NAME, "Family Name" },
-            { BuiltInParameter.ALL_MODEL_URL, "URL" }, { BuiltInParameter.ALL_MODEL_COST, "Cost" },
+            { BuiltInParameter.ALL_MODEL_DESCRIPTION, "Description" }, { BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer" },
+            { BuiltInParameter.ALL_MODEL_MODEL, "Model" }, { BuiltInParameter.ALL_MODEL_COST, "Cost" },
             { BuiltInParameter.KEYNOTE_PARAM, "Keynote" }, { BuiltInParameter.OMNICLASS_CODE, "OmniClass Number" },
             { BuiltInParameter.OMNICLASS_DESCRIPTION, "OmniClass Title" }, { BuiltInParameter.UNIFORMAT_CODE, "Assembly Code" },
-            { BuiltInParameter.UNIFORMAT_DESCRIPTION, "Assembly Description" }, { BuiltInParameter.ROOM_NAME, "Name" },
-            { BuiltInParameter.ROOM_NUMBER, "Number" }, { BuiltInParameter.ROOM_AREA, "Area" }, { BuiltInParameter.ROOM_VOLUME, "Volume" },
-            { BuiltInParameter.ROOM_HEIGHT, "Unbounded Height" }, { BuiltInParameter.ROOM_LEVEL_ID, "Level" },
-            { BuiltInParameter.LEVEL_ELEV, "Elevation" }, { BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, "Thickness" },
-            { BuiltInParameter.ELEM_TYPE_PARAM, "Type" }, { BuiltInParameter.PROJECT_NAME, "Project Name" },
-            { BuiltInParameter.PROJECT_NUMBER, "Project Number" },
+            { BuiltInParameter.ROOM_HEIGHT, "Unbounded Height" }, { BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, "Thickness" },
         };
         public static string NameOf(BuiltInParameter bip) { string n; return Names.TryGetValue(bip, out n) ? n : bip.ToString(); }
     }

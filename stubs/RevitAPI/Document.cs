@@ -11,10 +11,9 @@ namespace Autodesk.Revit.ApplicationServices
     public class Application
     {
         public string Username { get; set; }
-        public string VersionNumber { get; set; }
         public string VersionName { get; set; }
         public string VersionBuild { get; set; }
-        public Application() { Username = Environment.UserName; VersionNumber = "2020"; VersionName = "Revit API stand-in 2020"; VersionBuild = "0.0.0.0"; }
+        public Application() { Username = Environment.UserName; VersionName = "Revit API stand-in 2020"; VersionBuild = "0.0.0.0"; }
     }
 }
 
@@ -52,12 +51,11 @@ namespace Autodesk.Revit.DB
 
         public string PathName { get; set; }
         /// <summary>File name without folder or extension (paths may use either slash).</summary>
-        public string Title { get { return System.IO.Path.GetFileNameWithoutExtension(PathName.Substring(PathName.LastIndexOfAny(new[] { '\\', '/' }) + 1)); } }
+        internal string Title { get { return System.IO.Path.GetFileNameWithoutExtension(PathName.Substring(PathName.LastIndexOfAny(new[] { '\\', '/' }) + 1)); } }
         public ApplicationServices.Application Application { get; private set; }
         public Creation.ItemFactory Create { get; private set; }
         public ProjectInfo ProjectInformation { get; private set; }
         public Family OwnerFamily { get; private set; }
-        public bool IsModifiable { get { return OpenTransaction != null; } }
 
         /// <summary>A family document owns a Family element, named after the file.</summary>
         public bool IsFamilyDocument
@@ -96,23 +94,7 @@ namespace Autodesk.Revit.DB
             return uniqueId != null && _byUid.TryGetValue(uniqueId, out e) ? e : null;
         }
 
-        /// <summary>Removes the element and returns the ids of what was deleted.</summary>
-        public ICollection<ElementId> Delete(ElementId id)
-        {
-            Element e = GetElement(id);
-            if (e == null) throw new ArgumentException("The element does not exist in the document.");
-            Remove(e);
-            return new List<ElementId> { id };
-        }
-
         internal IEnumerable<Element> Elements { get { return _elements; } }
-
-        internal void Remove(Element e)
-        {
-            _elements.Remove(e);
-            _byId.Remove(e.Id.IntegerValue);
-            _byUid.Remove(e.UniqueId);
-        }
 
         /// <summary>One parameter id per user parameter name in the document.</summary>
         internal ElementId ParamId(string name)
@@ -169,7 +151,7 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document, string name) { _doc = document; Name = name; }
         public Transaction(Document document) : this(document, string.Empty) { }
         public string Name { get; set; }
-        public TransactionStatus Status { get; private set; }
+        private TransactionStatus Status;
 
         public TransactionStatus Start()
         {
@@ -180,8 +162,6 @@ namespace Autodesk.Revit.DB
             Status = TransactionStatus.Started;
             return Status;
         }
-
-        public TransactionStatus Start(string name) { Name = name; return Start(); }
 
         public TransactionStatus Commit()
         {
@@ -208,8 +188,6 @@ namespace Autodesk.Revit.DB
             return Status;
         }
 
-        public bool HasStarted() { return Status == TransactionStatus.Started; }
-        public bool HasEnded() { return Status == TransactionStatus.Committed || Status == TransactionStatus.RolledBack; }
         public FailureHandlingOptions GetFailureHandlingOptions() { return _failureOptions.Copy(); }
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { _failureOptions = options.Copy(); }
 
@@ -224,7 +202,7 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document, string name) { _doc = document; Name = name; }
         public TransactionGroup(Document document) : this(document, string.Empty) { }
         public string Name { get; set; }
-        public TransactionStatus Status { get; private set; }
+        private TransactionStatus Status;
 
         public TransactionStatus Start()
         {
@@ -245,11 +223,7 @@ namespace Autodesk.Revit.DB
             return s;
         }
         public TransactionStatus Commit() { return End(TransactionStatus.Committed); }
-        public TransactionStatus Assimilate() { return End(TransactionStatus.Committed); }
         public TransactionStatus RollBack() { return End(TransactionStatus.RolledBack); }
-        public bool HasStarted() { return Status == TransactionStatus.Started; }
-        public bool HasEnded() { return Status == TransactionStatus.Committed || Status == TransactionStatus.RolledBack; }
-
         public void Dispose()
         {
             if (Status != TransactionStatus.Started) return;
@@ -269,42 +243,27 @@ namespace Autodesk.Revit.DB
     {
         internal IFailuresPreprocessor Preprocessor;
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-        public IFailuresPreprocessor GetFailuresPreprocessor() { return Preprocessor; }
         internal FailureHandlingOptions Copy() { return new FailureHandlingOptions { Preprocessor = Preprocessor }; }
     }
 
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
-
-    /// <summary>A warning raised while a transaction was open (the stand-in raises none itself).</summary>
-    public class FailureMessageAccessor
-    {
-        internal FailureMessageAccessor(string text, FailureSeverity severity) { Text = text; Severity = severity; }
-        internal string Text;
-        internal FailureSeverity Severity;
-        public string GetDescriptionText() { return Text; }
-        public FailureSeverity GetSeverity() { return Severity; }
-    }
-
+    /// <summary>The warnings raised in a transaction (the stand-in raises none of its own).</summary>
     public class FailuresAccessor
     {
-        private readonly List<FailureMessageAccessor> _messages = new List<FailureMessageAccessor>();
-        internal FailuresAccessor(Document doc) { Document = doc; }
-        public Document Document { get; private set; }
-        public IList<FailureMessageAccessor> GetFailureMessages() { return _messages.ToList(); }
-        public void DeleteWarning(FailureMessageAccessor failure) { _messages.Remove(failure); }
-        public void DeleteAllWarnings() { _messages.RemoveAll(m => m.Severity == FailureSeverity.Warning); }
+        internal readonly List<string> Warnings = new List<string>();
+        internal FailuresAccessor(Document doc) { }
+        public void DeleteAllWarnings() { Warnings.Clear(); }
     }
 
     public abstract class ElementFilter
     {
-        public abstract bool PassesFilter(Element element);
+        internal abstract bool PassesFilter(Element element);
     }
 
     public class ElementLevelFilter : ElementFilter
     {
         private readonly ElementId _level;
         public ElementLevelFilter(ElementId levelId) { _level = levelId; }
-        public override bool PassesFilter(Element element) { return element.LevelId == _level; }
+        internal override bool PassesFilter(Element element) { return element.LevelId == _level; }
     }
 
     /// <summary>
@@ -337,11 +296,7 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WhereElementIsElementType() { return Where(e => e is ElementType); }
         public FilteredElementCollector WhereElementIsNotElementType() { return Where(e => !(e is ElementType)); }
         public FilteredElementCollector WherePasses(ElementFilter filter) { return Where(filter.PassesFilter); }
-
         public IList<Element> ToElements() { return this.ToList(); }
-        public ICollection<ElementId> ToElementIds() { return this.Select(e => e.Id).ToList(); }
-        public Element FirstElement() { return this.FirstOrDefault(); }
-        public int GetElementCount() { return this.Count(); }
 
         public IEnumerator<Element> GetEnumerator()
         {
@@ -363,9 +318,9 @@ namespace Autodesk.Revit.Creation
         /// <summary>A floor of the given type on the level, outlined by the curves.</summary>
         public Floor NewFloor(CurveArray profile, FloorType floorType, Level level, bool structural)
         {
-            if (profile == null || profile.IsEmpty) throw new ArgumentException("The profile is empty.");
+            if (profile == null || profile.Count == 0) throw new ArgumentException("The profile is empty.");
             if (floorType == null || level == null) throw new ArgumentNullException(floorType == null ? "floorType" : "level");
-            var f = _doc.Add(new Floor(profile) { Name = floorType.Name, LevelId = level.Id, TypeId = floorType.Id, Structural = structural });
+            var f = _doc.Add(new Floor(profile) { Name = floorType.Name, LevelId = level.Id, TypeId = floorType.Id });
             var cs = floorType.GetCompoundStructure();
             f.AddParameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, StorageType.Double, cs == null ? 0.0 : cs.GetWidth(), UnitType.UT_Length);
             return f;

@@ -32,17 +32,17 @@ namespace Autodesk.Revit.DB
         public virtual BoundingBoxXYZ get_BoundingBox(View view) { return BoundingBox; }
 
         /// <summary>Stand-in only: adds a user (project or shared) parameter with its value.</summary>
-        public Parameter AddParameter(string name, StorageType storageType, object value, UnitType unitType = UnitType.UT_Undefined, bool shared = true)
+        public Parameter AddParameter(string name, StorageType storageType, object value, UnitType unitType = UnitType.UT_Undefined)
         {
             if (Document == null) throw new InvalidOperationException("Add the element to a document first.");
-            var p = new Parameter(this, new Definition(name, unitType), storageType, Document.ParamId(name), BuiltInParameter.INVALID, shared);
+            var p = new Parameter(new Definition(name, unitType), storageType, Document.ParamId(name), BuiltInParameter.INVALID);
             return Attach(p, value);
         }
 
         /// <summary>Stand-in only: adds a built-in parameter with its value.</summary>
         public Parameter AddParameter(BuiltInParameter bip, StorageType storageType, object value, UnitType unitType = UnitType.UT_Undefined)
         {
-            var p = new Parameter(this, new Definition(BuiltInParameterNames.NameOf(bip), unitType), storageType, new ElementId(bip), bip, false);
+            var p = new Parameter(new Definition(BuiltInParameterNames.NameOf(bip), unitType), storageType, new ElementId(bip), bip);
             return Attach(p, value);
         }
 
@@ -60,10 +60,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The first parameter with this name (user or built-in), or null.</summary>
         public Parameter LookupParameter(string name) { return _params.FirstOrDefault(p => p.Definition.Name == name); }
         public Parameter get_Parameter(BuiltInParameter parameterId) { return _params.FirstOrDefault(p => p.BuiltIn == parameterId && p.BuiltIn != BuiltInParameter.INVALID); }
-        public Parameter get_Parameter(Definition definition) { return _params.FirstOrDefault(p => p.Definition == definition); }
         public IList<Parameter> GetOrderedParameters() { return _params.ToList(); }
-        public IList<Parameter> GetParameters(string name) { return _params.Where(p => p.Definition.Name == name).ToList(); }
-        public IEnumerable<Parameter> Parameters { get { return _params.ToList(); } }
 
         /// <summary>A copy of the stored entity of this schema, or an invalid entity when none.</summary>
         public Entity GetEntity(Schema schema)
@@ -78,8 +75,6 @@ namespace Autodesk.Revit.DB
             _entities[entity.Schema.GUID] = entity.Copy();
         }
 
-        public bool DeleteEntity(Schema schema) { return _entities.Remove(schema.GUID); }
-        public IList<Guid> GetEntitySchemaGUIDs() { return _entities.Keys.ToList(); }
         internal void EraseEntities(Guid schema) { _entities.Remove(schema); }
 
         internal class State
@@ -110,13 +105,6 @@ namespace Autodesk.Revit.DB
     public class ProjectInfo : Element
     {
         internal override void OnAdded() { DefaultCategory(BuiltInCategory.OST_ProjectInformation); }
-        public string Number { get; set; }
-        public string Address { get; set; }
-        public string ClientName { get; set; }
-        public string BuildingName { get; set; }
-        public string Author { get; set; }
-        public string OrganizationName { get; set; }
-        public string Status { get; set; }
     }
 
     public class Family : Element { }
@@ -135,17 +123,14 @@ namespace Autodesk.Revit.DB
             foreach (Parameter p in GetOrderedParameters())
             {
                 if (p.BuiltIn != BuiltInParameter.INVALID) copy.AddParameter(p.BuiltIn, p.StorageType, p.Value, p.Definition.UnitType);
-                else copy.AddParameter(p.Definition.Name, p.StorageType, p.Value, p.Definition.UnitType, p.IsShared);
+                else copy.AddParameter(p.Definition.Name, p.StorageType, p.Value, p.Definition.UnitType);
             }
             return copy;
         }
         internal virtual ElementType MakeCopy() { return (ElementType)Activator.CreateInstance(GetType(), true); }
     }
 
-    public class FamilySymbol : ElementType
-    {
-        public Family Family { get; set; }
-    }
+    public class FamilySymbol : ElementType { }
 
     public class FamilyInstance : Element
     {
@@ -159,7 +144,6 @@ namespace Autodesk.Revit.DB
         public FamilySymbol Symbol { get; private set; }
         public Architecture.Room Room { get; set; }
         public Mechanical.Space Space { get; set; }
-        public Element Host { get; set; }
     }
 
     public class Level : Element
@@ -173,7 +157,6 @@ namespace Autodesk.Revit.DB
         private readonly Curve _curve;
         internal BoundarySegment(Curve c) { _curve = c; }
         public Curve GetCurve() { return _curve; }
-        public ElementId ElementId { get { return ElementId.InvalidElementId; } }
     }
 
     public class SpatialElementBoundaryOptions { }
@@ -261,10 +244,9 @@ namespace Autodesk.Revit.DB
         public int LayerCount { get { return Widths.Count; } }
         public double GetLayerWidth(int layerIdx) { return Widths[layerIdx]; }
         public void SetLayerWidth(int layerIdx, double width) { Widths[layerIdx] = width; }
-        public ElementId GetMaterialId(int layerIdx) { return Materials[layerIdx]; }
         public void SetMaterialId(int layerIdx, ElementId materialId) { Materials[layerIdx] = materialId; }
         public void DeleteLayer(int layerIdx) { Widths.RemoveAt(layerIdx); Materials.RemoveAt(layerIdx); }
-        public double GetWidth() { return Widths.Sum(); }
+        internal double GetWidth() { return Widths.Sum(); }
         internal CompoundStructure Copy()
         {
             var cs = new CompoundStructure();
@@ -309,8 +291,6 @@ namespace Autodesk.Revit.DB
         internal Floor(CurveArray profile) { Profile = profile; }
         internal override void OnAdded() { DefaultCategory(BuiltInCategory.OST_Floors); }
         internal CurveArray Profile { get; private set; }
-        public bool Structural { get; internal set; }
-        public FloorType FloorType { get { return Document.GetElement(TypeId) as FloorType; } }
         public override BoundingBoxXYZ get_BoundingBox(View view)
         {
             if (BoundingBox != null) return BoundingBox;
@@ -366,21 +346,14 @@ namespace Autodesk.Revit.DB
         {
             if (visible) HiddenCategories.Remove(category.Id); else HiddenCategories.Add(category.Id);
         }
-        public bool GetVisibility(Category category) { return !HiddenCategories.Contains(category.Id); }
         public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings overrideGraphicSettings) { CategoryOverrides[categoryId] = overrideGraphicSettings; }
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings) { ElementOverrides[elementId] = overrideGraphicSettings; }
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId)
-        {
-            OverrideGraphicSettings o;
-            return ElementOverrides.TryGetValue(elementId, out o) ? o : new OverrideGraphicSettings();
-        }
     }
 
     public class View3D : View
     {
         public bool IsLocked { get; private set; }
         public void Unlock() { IsLocked = false; }
-        public void SaveOrientationAndLock() { IsLocked = true; }
 
         /// <summary>A new isometric 3D view of the given 3D view family type.</summary>
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)

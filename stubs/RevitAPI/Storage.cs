@@ -14,10 +14,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class Field
     {
         internal Field(Schema schema, string name, Type valueType, string doc) { Schema = schema; FieldName = name; ValueType = valueType; Documentation = doc; }
-        public Schema Schema { get; private set; }
-        public string FieldName { get; private set; }
-        public Type ValueType { get; private set; }
-        public string Documentation { get; private set; }
+        internal Schema Schema { get; private set; }
+        internal string FieldName { get; private set; }
+        internal Type ValueType { get; private set; }
+        internal string Documentation { get; private set; }
     }
 
     public class Schema
@@ -26,18 +26,17 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal readonly List<Field> Fields = new List<Field>();
         internal Schema(Guid guid) { GUID = guid; }
 
-        public Guid GUID { get; private set; }
-        public string SchemaName { get; internal set; }
-        public string Documentation { get; internal set; }
-        public string VendorId { get; internal set; }
-        public AccessLevel ReadAccessLevel { get; internal set; }
-        public AccessLevel WriteAccessLevel { get; internal set; }
+        internal Guid GUID { get; private set; }
+        internal string SchemaName { get; set; }
+        internal string Documentation { get; set; }
+        internal string VendorId { get; set; }
+        internal AccessLevel ReadAccessLevel { get; set; }
+        internal AccessLevel WriteAccessLevel { get; set; }
 
         public static Schema Lookup(Guid guid)
         {
             lock (Registry) { Schema s; return Registry.TryGetValue(guid, out s) ? s : null; }
         }
-        public static IList<Schema> ListSchemas() { lock (Registry) return Registry.Values.ToList(); }
         internal static void Register(Schema s)
         {
             lock (Registry)
@@ -48,7 +47,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public Field GetField(string fieldName) { return Fields.FirstOrDefault(f => f.FieldName == fieldName); }
-        public IList<Field> ListFields() { return Fields.ToList(); }
 
         /// <summary>Removes the schema and its entities from every open document.</summary>
         public static void EraseSchemaAndAllEntities(Schema schema, bool overrideWriteAccessWithUserPermission)
@@ -111,7 +109,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         public Entity() { }
         public Entity(Schema schema) { if (schema == null) throw new ArgumentNullException("schema"); Schema = schema; }
-        public Schema Schema { get; private set; }
+        internal Schema Schema { get; private set; }
         public bool IsValid() { return Schema != null; }
 
         private Field Check(Field field, Type t)
@@ -129,9 +127,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (_values.TryGetValue(Check(field, typeof(T)).FieldName, out v)) return (T)v;
             return typeof(T) == typeof(string) ? (T)(object)string.Empty : default(T);
         }
-        public T Get<T>(string fieldName) { return Get<T>(IsValid() ? Schema.GetField(fieldName) : null); }
         public void Set<T>(Field field, T value) { _values[Check(field, typeof(T)).FieldName] = value; }
-        public void Set<T>(string fieldName, T value) { Set<T>(IsValid() ? Schema.GetField(fieldName) : null, value); }
 
         internal Entity Copy()
         {

@@ -93,8 +93,6 @@ namespace Autodesk.Revit.UI
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
-        public string FooterText { get; set; }
-        public string VerificationText { get; set; }
         public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; }
         public TaskDialogResult DefaultButton { get; set; }
@@ -102,7 +100,6 @@ namespace Autodesk.Revit.UI
         public bool TitleAutoPrefix { get; set; } = true;
 
         public static void QueueAnswer(TaskDialogResult answer) { lock (Answers) Answers.Enqueue(answer); }
-        public static void ClearAnswers() { lock (Answers) Answers.Clear(); }
 
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) { AddCommandLink(id, mainContent, null); }
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent)
@@ -114,7 +111,7 @@ namespace Autodesk.Revit.UI
         public TaskDialogResult Show()
         {
             Console.WriteLine("[TaskDialog] " + Title);
-            foreach (string s in new[] { MainInstruction, MainContent, ExpandedContent, FooterText })
+            foreach (string s in new[] { MainInstruction, MainContent, ExpandedContent })
                 if (!string.IsNullOrEmpty(s)) Console.WriteLine("  " + s);
             foreach (var l in _links) Console.WriteLine("  [" + l.Key + "] " + l.Value);
             if (CommonButtons != TaskDialogCommonButtons.None) Console.WriteLine("  Buttons: " + CommonButtons);
@@ -146,11 +143,10 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>In the host a control that renders a view; here an empty WPF control naming it.</summary>
-    public class PreviewControl : System.Windows.Controls.ContentControl, IDisposable
+    public class PreviewControl : System.Windows.Controls.ContentControl
     {
         public PreviewControl(Document document, ElementId viewId) { UIView = document.GetElement(viewId) as View; }
         internal View UIView { get; private set; }
-        public void Dispose() { }
     }
 }
 
