@@ -119,11 +119,14 @@ namespace xlConnector
         Cell GetOrCreateCell(string column, uint row)
         {
             SheetData data = Data;
-            Row r = data.Elements<Row>().FirstOrDefault(x => x.RowIndex.Value >= row);
+            // Exports write row after row, so the last row is tried before searching the sheet.
+            Row r = data.LastChild as Row;
+            if (r != null && r.RowIndex.Value > row)
+                r = data.Elements<Row>().First(x => x.RowIndex.Value >= row);
             if (r == null || r.RowIndex.Value != row)
             {
                 Row newRow = new Row() { RowIndex = row };
-                if (r == null) data.Append(newRow); else data.InsertBefore(newRow, r);
+                if (r == null || r.RowIndex.Value < row) data.Append(newRow); else data.InsertBefore(newRow, r);
                 r = newRow;
             }
 
