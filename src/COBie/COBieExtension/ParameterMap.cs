@@ -54,7 +54,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             if (doc != null && doc.ProjectInformation != null && doc.ProjectInformation.LookupParameter("AcCOBie_StoredCOBieContacts") != null)
                 System = ParameterSystems.Toolkit;
 
-            string path = Path.Combine(Path.GetDirectoryName(typeof(ParameterMap).Assembly.Location), MapFileName);
+            string path = Path.Combine(SharedData.AddinFolder, MapFileName);
             try
             {
                 XmlDocument xDoc = new XmlDocument();

@@ -102,7 +102,10 @@ namespace DORRENO.Revit.COBie.COBieExtension
             internal static readonly UC_Finalize Control = new UC_Finalize();
         }
 
-        private static string AddinFolder
+        /// <summary>
+        /// Folder of the add-in assembly, where its data files are shipped.
+        /// </summary>
+        internal static string AddinFolder
         {
             get { return Path.GetDirectoryName(typeof(SharedData).Assembly.Location); }
         }
