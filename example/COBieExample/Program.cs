@@ -51,11 +51,11 @@ namespace COBieExample
             UIApplication none = new UIApplication(null);
 
             Console.WriteLine();
-            Console.WriteLine(string.Format("{0,-8}{1,-10}{2,-10}{3,-10}", "Command", "Project", "Family", "None"));
+            Console.WriteLine(string.Format("{0,-14}{1,-10}{2,-10}{3,-10}", "Command", "Project", "Family", "None"));
             foreach (Command c in commands)
             {
                 IExternalCommandAvailability avail = (IExternalCommandAvailability)addin.CreateInstance(c.AvailabilityClassName);
-                Console.WriteLine(string.Format("{0,-8}{1,-10}{2,-10}{3,-10}", c.Text,
+                Console.WriteLine(string.Format("{0,-14}{1,-10}{2,-10}{3,-10}", c.Text,
                     avail.IsCommandAvailable(project, new CategorySet()), avail.IsCommandAvailable(family, new CategorySet()), avail.IsCommandAvailable(none, new CategorySet())));
             }
 

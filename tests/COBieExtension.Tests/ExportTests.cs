@@ -26,9 +26,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
 
         /// <summary>
         /// Project information, two levels, two rooms, a door type with two flagged doors and one
-        /// unflagged, a duct system of the two flagged doors, a stored zone and two stored contacts.
-        /// Each element has the parameters the map names; the door type has a "Fire Rating"
-        /// attribute chosen for export.
+        /// unflagged, a duct system of the two flagged doors, a stored zone and three stored contacts,
+        /// one of them self-created. Each element has the parameters the map names; the door type
+        /// has a "Fire Rating" attribute chosen for export.
         /// </summary>
         private static UIDocument NewProject(string name)
         {
@@ -62,6 +62,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             ContactDialogVM contacts = new ContactDialogVM();
             contacts.Contacts.Add(new Contact("jdoe@example.com", "jdoe@example.com", "Design Co", "555-0100", new DateTime(2026, 12, 1), "Jane", "Doe"));
             contacts.Contacts.Add(new Contact("jdoe@example.com", "ops@example.com", "Ops Co", "555-0101", new DateTime(2026, 12, 1), "Olly", "Ops"));
+            contacts.Contacts.Add(new Contact(ContactDialogVM.selfCreating, "self@example.com", "Self Co", "555-0102", new DateTime(2026, 12, 1)));
             xs.XSMgr.setFieldData(SharedData.XSContactsName, contacts.GetXml().OuterXml, "Store contacts");
             ZoneManagerVM zones = new ZoneManagerVM(doc, null);
             ZoneData zone = new ZoneData("Zone A") { Category = "Occupancy", Description = "All rooms", CreatedBy = "jdoe@example.com", CreatedOn = "2026-12-01T10:00:00" };
@@ -225,7 +226,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
         /// </summary>
         private static void AssertModelSheets(Dictionary<string, List<Dictionary<string, string>>> book, Document doc)
         {
-            Assert.Equal(new[] { "jdoe@example.com", "ops@example.com" }, Column(book["Contact"], "Email"));
+            Assert.Equal(new[] { "jdoe@example.com", "ops@example.com", "self@example.com" }, Column(book["Contact"], "Email"));
+            // The self-created contact is its own creator.
+            Assert.Equal(new[] { "jdoe@example.com", "jdoe@example.com", "self@example.com" }, Column(book["Contact"], "CreatedBy"));
             Assert.Equal("Ops Co", book["Contact"][1]["Company"]);
             Dictionary<string, string> facility = book["Facility"].Single();
             Assert.Equal("Demo HQ", facility["Name"]);

@@ -96,6 +96,24 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             Assert.True(mgr.isDirty);
         }
 
+        /// <summary>
+        /// An imported Spaces choice that differs from the current one leaves the settings unsaved.
+        /// SetFromXml names WPF's MessageBox, so its Spaces step is called directly.
+        /// </summary>
+        [Fact]
+        public void ImportedSpacesChoiceMarksSettingsUnsaved()
+        {
+            SettingManager mgr = new SettingManager();
+            mgr.Spaces.CategorySettings.Single(x => x.Name == "Lighting Fixtures").asRoom = true;
+            mgr.Clean();
+            XmlNode spaces = new SettingManager().GetXml().SelectSingleNode("/COBieSettings/Spaces");
+
+            typeof(SettingManager).GetMethod("SetSpaces", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(mgr, new object[] { spaces });
+
+            Assert.True(mgr.isDirty);
+            Assert.Equal("Space", mgr.GetXml().SelectSingleNode("/COBieSettings/Spaces/CategorySetting[@Name='Lighting Fixtures']/@Value").InnerText);
+        }
+
         [Fact]
         public void SettingsXmlHoldsEverySectionAndReadsBackFromStorage()
         {

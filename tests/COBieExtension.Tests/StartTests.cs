@@ -47,7 +47,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             manifest.Load(Path.Combine(Path.GetDirectoryName(addin.Location), "COBieExtension.addin"));
             var commands = manifest.SelectNodes("/RevitAddIns/AddIn[@Type='Command']").Cast<XmlNode>().ToList();
 
-            Assert.Equal(new[] { "Setup", "Modify", "Zones", "Export", "Help", "About" }, commands.Select(c => c["Text"].InnerText));
+            Assert.Equal(new[] { "Setup", "Modify", "Zones", "Export", "Plain Export", "Help", "About" }, commands.Select(c => c["Text"].InnerText));
             Assert.Equal(commands.Count, commands.Select(c => Guid.Parse(c["AddInId"].InnerText)).Distinct().Count());
             foreach (XmlNode c in commands)
             {

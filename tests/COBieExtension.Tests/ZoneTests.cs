@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -136,6 +137,26 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             Assert.False(space.IsSelected);
             Assert.Null(vm.SelectedSpace);
             Assert.Same(zone, vm.SelectedZone);
+        }
+
+        /// <summary>
+        /// Deleting the selected zone leaves no zone selected and refreshes what depends on it.
+        /// </summary>
+        [Fact]
+        public void RemovingTheSelectedZoneClearsTheSelection()
+        {
+            UIDocument uidoc = NewProject("ZoneDelete");
+            ZoneManagerVM vm = new ZoneManagerVM(uidoc.Document, null);
+            ZoneData zone = new ZoneData("Zone 1");
+            vm.Zones.Add(zone);
+            zone.IsSelected = true;
+            List<string> notices = new List<string>();
+            vm.PropertyChanged += (s, e) => notices.Add(e.PropertyName);
+
+            vm.Zones.Remove(vm.SelectedZone);
+
+            Assert.Null(vm.SelectedZone);
+            Assert.Subset(new HashSet<string>(notices), new HashSet<string> { "TopItems", "SelectedZone", "HasSelectedZone" });
         }
 
         [Fact]

@@ -488,7 +488,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     SetCellValue(fw, Sht, cf.COBieColumn, currRow, cf.Value, ref errorCols);
                 }
 
-                SetCellValue(fw, Sht, c.Creator.COBieColumn, currRow, c.Creator.Value, ref errorCols);
+                SetCellValue(fw, Sht, c.Creator.COBieColumn, currRow, c.CreatorEmail, ref errorCols);
                 DateTime dtDateVal;
                 // CreationTime is written only when it holds a date. Otherwise the cell is left as
                 // the template had it.

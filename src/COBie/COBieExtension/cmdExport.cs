@@ -383,7 +383,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
                 // Creator and CreationTime are written outside the AllFields loop. CreationTime is
                 // skipped when it has no date, which leaves that cell unwritten rather than "n/a".
-                SetCellValue(Sht, c.Creator.COBieColumn, row, c.Creator.Value, ref errorColumns);
+                SetCellValue(Sht, c.Creator.COBieColumn, row, c.CreatorEmail, ref errorColumns);
                 if (c.CreationTime.ValueAsDate != null)
                 {
                     DateTime creator = c.CreationTime.ValueAsDate.Value;

@@ -55,6 +55,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
         /// </summary>
         public ContactField Creator { get { return AllFields.Where(x => x.DataType == ContactField.FieldType.CreatedBy).FirstOrDefault(); } }
         /// <summary>
+        /// The Created By value the exporters write: a contact created as its own creator
+        /// (ContactDialogVM.selfCreating) gives its own email.
+        /// </summary>
+        public string CreatorEmail { get { return Creator.Value == ContactDialogVM.selfCreating ? EmailText : Creator.Value; } }
+        /// <summary>
         /// The ContactField object that would store Creattion Date information
         /// </summary>
         public ContactField CreationTime { get { return AllFields.Where(x => x.DataType == ContactField.FieldType.CreatedOn).FirstOrDefault(); } }

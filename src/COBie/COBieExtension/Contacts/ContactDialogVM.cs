@@ -25,7 +25,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 
         /// <summary>
         /// This is the first creator option and means the contact is its own creator. Choosing it
-        /// stores this literal text as the Creator value.
+        /// stores this literal text as the Creator value; the exporters write the contact's own
+        /// email in its place (Contact.CreatorEmail).
         /// </summary>
         public const string selfCreating = "<This Contact>";
         private Contact _editing;

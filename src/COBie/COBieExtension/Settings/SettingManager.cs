@@ -587,7 +587,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         {
             // The existing list is emptied before reading. A Spaces element with no children
             // leaves no categories at all, and a failure part-way keeps only the entries read so
-            // far.
+            // far. The entries replaced are kept to compare the imported choices with.
+            var replaced = this.Spaces.CategorySettings.ToList();
             this.Spaces.CategorySettings.Clear();
 
             foreach (System.Xml.XmlNode ndCat in nd.ChildNodes)
@@ -606,6 +607,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                     catData.asRoom = true;
                 else
                     catData.asRoom = false;
+                // The new entry starts clean on its default, so it is marked dirty here when its
+                // choice differs from the one it replaces, as the other pages' setters do.
+                CategoryData old = replaced.FirstOrDefault(x => x.Name == catName);
+                if (old != null && old.asRoom != catData.asRoom)
+                    catData.isDirty = true;
 
                 this.Spaces.CategorySettings.Add(catData);
             }

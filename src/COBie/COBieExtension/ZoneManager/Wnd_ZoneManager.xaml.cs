@@ -184,12 +184,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     //Get first floor type
                     FloorType RT = RfTypes.FirstOrDefault();
                     
-                    //Remove any laters that exist
-                    if(RT.GetCompoundStructure().LayerCount > 1)
+                    //Remove any layers after the first, from the copy that is set back on RT below
+                    CompoundStructure RTCS = RT.GetCompoundStructure();
+                    if(RTCS.LayerCount > 1)
                     {
-                        for (int LayerCounter = 1; LayerCounter  < RT.GetCompoundStructure().LayerCount; LayerCounter ++)
+                        for (int LayerCounter = RTCS.LayerCount - 1; LayerCounter >= 1; LayerCounter --)
                         {
-                            RT.GetCompoundStructure().DeleteLayer(LayerCounter);
+                            RTCS.DeleteLayer(LayerCounter);
                         }
                     }
 
@@ -198,7 +199,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     Autodesk.Revit.DB.Material m = (Autodesk.Revit.DB.Material)(Doc.GetElement(mid));
                     m.Transparency = 60;
                     m.Color = new Autodesk.Revit.DB.Color(0, 255, 0);
-                    CompoundStructure RTCS = RT.GetCompoundStructure();
                     // Layer 0 carries the green, 60% transparent material. Every floor type
                     // duplicated from RT below inherits it.
                     RTCS.SetMaterialId(0, mid);

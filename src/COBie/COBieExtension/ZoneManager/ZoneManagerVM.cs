@@ -433,7 +433,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 			// Any change to the collection, including removal, marks the manager dirty.
 			_dirty = true;
 
+			// The tree, the selection and the detail pane all depend on the zone list too.
 			OnPropertyChanged("SortedZones");
+			OnPropertyChanged("TopItems");
+			OnPropertyChanged("SelectedZone");
+			OnPropertyChanged("HasSelectedZone");
 		}
 
 		private void zoneSelChange(ZoneData sender, bool NewSelectionState)
