@@ -11,7 +11,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 {
     /// <summary>
     /// Interaction logic for Wnd_Contacts.xaml. Edits the given view model in place; the caller
-    /// stores it when the window returns true and myVM.isDirty is set.
+    /// stores it when the window returns true and myVM.isDirty is set. Any other close puts the
+    /// contacts, references, default creator and dirty flag back as they were on opening.
     /// </summary>
     public partial class Wnd_Contacts : Window
     {
@@ -23,10 +24,23 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
         // The listed contact being edited; null while a new contact is being created.
         private Contact _editTarget = null;
 
+        // What the window can change, as it was on opening: the listed contacts with each field's
+        // value, and each reference with its user name and email.
+        private readonly List<Contact> _openContacts;
+        private readonly List<Tuple<ContactField, string>> _openFields;
+        private readonly List<Tuple<ContactReference, string, string>> _openRefs;
+        private readonly string _openCreator;
+        private readonly bool _openDirty;
+
         public Wnd_Contacts(ContactDialogVM vm)
         {
             InitializeComponent();
             myVM = vm;
+            _openContacts = vm.Contacts.ToList();
+            _openFields = _openContacts.SelectMany(c => c.AllFields).Select(f => Tuple.Create(f, f.Value)).ToList();
+            _openRefs = SharedData.myXS.RefMgr.AllReferences.Select(r => Tuple.Create(r, r.RevitID, r.ContactEmail)).ToList();
+            _openCreator = vm.DefaultCreator;
+            _openDirty = vm.isDirty;
             cmb_ImportMode.ItemsSource = Enum.GetValues(typeof(ContactDialogVM.ImportMode));
             cmb_ImportMode.SelectedItem = ContactDialogVM.ImportMode.AddIgnore;
             this.DataContext = myVM;
@@ -148,6 +162,31 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
         private void btn_OK_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            if (DialogResult == true)
+                return;
+            // Cancel or the close box: the bindings are let go first, so that emptying the lists
+            // below writes nothing back into the view model.
+            DataContext = null;
+            btn_Discard_Click(this, null);
+            myVM.Contacts.Clear();
+            foreach (Contact c in _openContacts)
+                myVM.Contacts.Add(c);
+            foreach (Tuple<ContactField, string> f in _openFields)
+                f.Item1.Value = f.Item2;
+            SharedData.myXS.RefMgr.AllReferences.Clear();
+            foreach (Tuple<ContactReference, string, string> r in _openRefs)
+            {
+                r.Item1.RevitID = r.Item2;
+                r.Item1.ContactEmail = r.Item3;
+                SharedData.myXS.RefMgr.AllReferences.Add(r.Item1);
+            }
+            myVM.DefaultCreator = _openCreator;
+            myVM.isDirty = _openDirty;
         }
     }
 }
