@@ -21,6 +21,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             Assert.True(xs.setFieldData("Settings", "<Settings />", "Save Settings"));
             Assert.Equal("<Settings />", xs.getFieldData("Settings"));
             Assert.False(xs.setFieldData("Unknown", "x", "Save Unknown"));
+            // The failed write leaves no transaction open, so the next one goes through.
+            Assert.True(xs.setFieldData("Settings", "<Settings Saved=\"2\" />", "Save Settings"));
         }
     }
 }

@@ -118,7 +118,8 @@ namespace DORRENO.Revit.Common.XSMgr
             }
             
             // Any exception, such as an unknown field name or a transaction that fails, is
-            // reported as false rather than thrown.
+            // reported as false rather than thrown, and a transaction it leaves open is rolled back.
+            Transaction t = null;
             try
             {
                 
@@ -156,7 +157,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 
                 // A separate transaction carries the caller's name, so the undo entry describes
                 // the edit.
-                Transaction t = new Transaction(RevitDoc.Document, TransactionName);
+                t = new Transaction(RevitDoc.Document, TransactionName);
                 t.Start();                
                 entity.Set<string>(eField, fieldValue);
                 
@@ -169,6 +170,10 @@ namespace DORRENO.Revit.Common.XSMgr
             }
             catch
             {
+                if(t != null)
+                {
+                    t.Dispose();
+                }
                 return false;
             }
 
