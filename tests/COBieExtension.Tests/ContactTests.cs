@@ -45,6 +45,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
                 Assert.Equal(vm.Contacts[i].AllFields.Select(f => f.DataType + "=" + f.Value),
                     loaded.Contacts[i].AllFields.Select(f => f.DataType + "=" + f.Value));
             Assert.Equal("b@x.com", refs.GetReference("jdoe").ContactEmail);
+
+            // A contact written without a creator loads without one, and clean.
+            Contact noCreator = new ContactDialogVM("<ContactList><Contact><Email>c@x.com</Email></Contact></ContactList>", refs).Contacts.Single();
+            Assert.Null(noCreator.Creator);
+            Assert.False(noCreator.Dirty);
         }
 
         [Theory]

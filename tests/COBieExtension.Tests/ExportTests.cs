@@ -240,7 +240,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             // Zones are listed as unique lines: one row per space.
             Assert.Equal(new[] { "Zone A", "Zone A" }, Column(book["Zone"], "Name"));
             Assert.Equal(new[] { "101 Office", "201 Plant" }, Column(book["Zone"], "SpaceNames"));
-            Assert.Equal("D1,D2,", book["System"].Single()["ComponentNames"]);
+            Assert.Equal("D1,D2", book["System"].Single()["ComponentNames"]);
             Dictionary<string, string> type = book["Type"].Single();
             Assert.Equal("Door 900", type["Name"]);
             Assert.Equal("Door 900 AssetType", type["AssetType"]);
@@ -303,6 +303,25 @@ namespace DORRENO.Revit.COBie.COBieExtension.Tests
             Assert.Equal(new[] { "D1", "D2", "D1", "D2" }, Column(book["Component"], "Name"));
             Assert.Equal(new[] { "Door 900", "Door 900" }, Column(book["Attribute"], "RowName"));
             Assert.Equal(24, book["Coordinate"].Count);
+        }
+
+        /// <summary>
+        /// A duct in the system has no component name: both commands report the parameter and
+        /// still list the named members.
+        /// </summary>
+        [Fact]
+        public void ASystemMemberWithoutAComponentNameIsReported()
+        {
+            UIDocument uidoc = NewProject("ExportDuct");
+            Document doc = uidoc.Document;
+            new FilteredElementCollector(doc).OfClass(typeof(MEPSystem)).Cast<MEPSystem>().Single().Elements
+                .Insert(doc.Add(new Element { Name = "Duct 1", Category = Category.Get(doc, BuiltInCategory.OST_DuctCurves) }));
+            string path = NewWorkbook("Duct");
+            string missing = ": " + SharedData.ParamMap.GetParamName("COBie.Component.Name");
+
+            Assert.EndsWith(missing, ExportWithDomainExporter(uidoc, path, Overwrite)[5].Message);
+            Assert.Equal("D1,D2", ReadBook(path)["System"].Single()["ComponentNames"]);
+            Assert.EndsWith(missing, ExportWithCmdExport(uidoc, NewWorkbook("DuctCmd"))[5].Message);
         }
 
         [Fact]

@@ -177,20 +177,24 @@ namespace DORRENO.Revit.COBie.COBieExtension
             IdsOld = ent.Get<string>(sch.GetField("IDList"));
             SettingsOld = ent.Get<string>(sch.GetField("Settings"));
 
-            this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, xmlOld, "Upgrade Contacts");
-            this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactIDsName, IdsOld, "Upgrade References");
-            this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSSettingsName, SettingsOld, "Upgrade Settings");
+            bool stored = this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, xmlOld, "Upgrade Contacts");
+            stored &= this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactIDsName, IdsOld, "Upgrade References");
+            stored &= this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSSettingsName, SettingsOld, "Upgrade Settings");
 
-            try
+            // The old schema is erased only once all its data is stored in the new one.
+            if (stored)
             {
-              using (Autodesk.Revit.DB.Transaction KillTrans = new Autodesk.Revit.DB.Transaction(myDoc.Document, "Delete Old COBie XS"))
+              try
               {
-                Autodesk.Revit.DB.ExtensibleStorage.Schema.EraseSchemaAndAllEntities(sch, true);
+                using (Autodesk.Revit.DB.Transaction KillTrans = new Autodesk.Revit.DB.Transaction(myDoc.Document, "Delete Old COBie XS"))
+                {
+                  Autodesk.Revit.DB.ExtensibleStorage.Schema.EraseSchemaAndAllEntities(sch, true);
+                }
               }
-            }
-            catch
-            {
-              // nothing to do...
+              catch
+              {
+                // nothing to do...
+              }
             }
           }
         }
@@ -201,21 +205,26 @@ namespace DORRENO.Revit.COBie.COBieExtension
         if (!(schZones == null) & this.XSMgrZones != null && this.XSMgrZones.StartupError != true)
         {
           Autodesk.Revit.DB.ExtensibleStorage.Entity ent = pInfo.GetEntity(schZones);
+          bool stored = false;
           if (ent.IsValid())
           {
             string zonexmlOld = ent.Get<string>(schZones.GetField("Zones"));
-            this.XSMgrZones.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSZoneName, zonexmlOld, "Upgrade Zones");
+            stored = this.XSMgrZones.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSZoneName, zonexmlOld, "Upgrade Zones");
           }
-          try
+          // As for the contacts, the old zones are erased only once they are stored in the new schema.
+          if (stored)
           {
-            using (Autodesk.Revit.DB.Transaction KillTrans = new Autodesk.Revit.DB.Transaction(myDoc.Document, "Delete Old COBie XS"))
+            try
             {
-              Autodesk.Revit.DB.ExtensibleStorage.Schema.EraseSchemaAndAllEntities(schZones, true);
+              using (Autodesk.Revit.DB.Transaction KillTrans = new Autodesk.Revit.DB.Transaction(myDoc.Document, "Delete Old COBie XS"))
+              {
+                Autodesk.Revit.DB.ExtensibleStorage.Schema.EraseSchemaAndAllEntities(schZones, true);
+              }
             }
-          }
-          catch
-          {
-            // nothing to do...
+            catch
+            {
+              // nothing to do...
+            }
           }
         }
       
@@ -251,7 +260,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
               ms.Position = 0;
 
               _storedinfo = binaryFormatter.Deserialize(ms) as AcCOBie.StoredCOBieContacts;
-              STKContacts = true;
 
               _contactVM = new Contacts.ContactDialogVM();
               DORRENO.Revit.COBie.COBieExtension.Contacts.Contact cUpgrade = new Contacts.Contact("toolkit@upgrade", "toolkit@upgrade", "<Unknown>", "<Unknown>", DateTime.Now);
@@ -262,17 +270,24 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 Contacts.Contact cr = new Contacts.Contact("toolkit@upgrade", stktcnt.Email, stktcnt.Company, stktcnt.Phone, DateTime.Now, stktcnt.GivenName, stktcnt.FamilyName, stktcnt.Department, stktcnt.OrganizationCode, stktcnt.Street, stktcnt.PostalBox, stktcnt.Town, stktcnt.StateRegion, stktcnt.PostalCode, stktcnt.Country, string.Empty, stktcnt.Category);
                 _contactVM.Contacts.Add(cr);
               }
-              XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, _contactVM.GetXml().OuterXml, "Store upgraded contacts in Extensible Storage");
+              // Set only once every toolkit contact is converted; until then the stored contacts
+              // are loaded below instead.
+              STKContacts = true;
+              bool stored = XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, _contactVM.GetXml().OuterXml, "Store upgraded contacts in Extensible Storage");
               foreach (DORRENO.Revit.COBie.COBieExtension.Contacts.Contact cr in _contactVM.Contacts)
               {
                 cr.SetupRefMgrSubscription(this.RefMgr);
               }
 
-              using (Autodesk.Revit.DB.Transaction TTemp = new Autodesk.Revit.DB.Transaction(this.RevDoc.Document, "Remove toolkit contacts"))
+              // The toolkit parameter is cleared only once its contacts are stored.
+              if (stored)
               {
-                TTemp.Start();
-                pARem.Set(string.Empty);
-                TTemp.Commit();
+                using (Autodesk.Revit.DB.Transaction TTemp = new Autodesk.Revit.DB.Transaction(this.RevDoc.Document, "Remove toolkit contacts"))
+                {
+                  TTemp.Start();
+                  pARem.Set(string.Empty);
+                  TTemp.Commit();
+                }
               }
 
             }

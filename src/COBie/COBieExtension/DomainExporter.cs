@@ -180,6 +180,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         wndProgress.Close();
                         return Autodesk.Revit.UI.Result.Cancelled;
                 }
+                // The sheets are then filled with the default settings.
+                SharedData.myXS.SettingVM = new WizardVM(RevDoc);
             } else {
                 // The stored setting chooses the USA or UK template file.
                 if (SharedData.myXS.SettingVM.SettingMgr.General.USTemplate) {
@@ -264,6 +266,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         SharedData.Log.AddLine(fw.LoadError.Ex.ToString());
                     }
                     message = "Failed to open Excel file, new data could not be filled in.";
+                    if(isolator != null) { isolator.Dispose(); }
+                    wndProgress.Close();
                     return Autodesk.Revit.UI.Result.Failed;
                 }
                 // Cache the header rows, this speeds up reading and writing of 
@@ -275,6 +279,9 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         SharedData.Log.AddLine(xlCacheHeaders.Ex.ToString());
                     }
                     message = "Failed to open Excel file, new data could not be filled in.";
+                    fw.Close();
+                    if(isolator != null) { isolator.Dispose(); }
+                    wndProgress.Close();
                     return Autodesk.Revit.UI.Result.Failed;
                 }
 
@@ -399,8 +406,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     wndProgress.UpdateProgress(currVal, "Finalizing");
 
                     SharedData.Log.AddLine("Closing file wrapper", modCode);
-                    // The wrapper is closed only on the success path and the isolated-storage
-                    // path. The general catch returns without closing it.
+                    // The catches below close the wrapper too.
                     fw.Close();
 
                 } catch (System.IO.IsolatedStorage.IsolatedStorageException isoex) {
@@ -420,6 +426,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 
                 } catch (Exception ex) {
                     SharedData.Log.AddLine("Caught general exception in export block:\n" + ex.ToString(), modCode);
+                    fw.Close();
+                    if(isolator != null) { isolator.Dispose(); }
                     wndProgress.Close();
                     message = "Failed to export:\n" + ex.ToString();
                     return Autodesk.Revit.UI.Result.Failed;
@@ -473,6 +481,9 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             if(Sht == null) {
                 return new Exception("Sheet was not found in Excel file.");
             }
+            if(SharedData.myXS.ContactVM == null) {
+                return new Exception("Contacts could not be read from extensible storage.");
+            }
             List<string> errorCols = new List<string>();
 
             // Row 1 holds the headers. In append mode writing starts at the row after the last
@@ -488,7 +499,10 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     SetCellValue(fw, Sht, cf.COBieColumn, currRow, cf.Value, ref errorCols);
                 }
 
-                SetCellValue(fw, Sht, c.Creator.COBieColumn, currRow, c.CreatorEmail, ref errorCols);
+                // A contact read from XML without a creator has no Creator field to write.
+                if(c.Creator != null) {
+                    SetCellValue(fw, Sht, c.Creator.COBieColumn, currRow, c.CreatorEmail, ref errorCols);
+                }
                 DateTime dtDateVal;
                 // CreationTime is written only when it holds a date. Otherwise the cell is left as
                 // the template had it.
@@ -763,7 +777,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         } else {
                             // Reads the level's mapped floor name, so this cell matches the Name
                             // written on the Floor sheet.
-                            SetCellValue(fw, Sht, "FloorName", currRow, RevDoc.Document.GetElement(e.LevelId).LookupParameter(SharedData.ParamMap.GetParamName("COBie.Floor.Name")).AsString(), ref errorCols);
+                            SetCellValue(fw, Sht, "FloorName", currRow, SharedData.GetParamValue(RevDoc.Document.GetElement(e.LevelId), SharedData.ParamMap.GetParamName("COBie.Floor.Name"), RevDoc, false, false, "", ref errorParams), ref errorCols);
                         }
                         // Description
                         SetCellValueParam(fw, Sht, "Description", currRow, e, SharedData.ParamMap.GetParamName("COBie.Space.Description"), ref errorParams, ref errorCols, "", true, false);
@@ -901,10 +915,12 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                             string nameList = string.Empty;
                             // Members without a category, or whose category name contains
                             // "placeholder" in any letter case, are left out of the name list.
+                            // A member without the name parameter is reported with the other
+                            // missing parameters.
                             foreach (var item in ms.Elements.Cast<Element>().Where(x => x.Category != null && !x.Category.Name.ToLower().Contains("placeholder"))) {
-                                nameList += item.LookupParameter(SharedData.ParamMap.GetParamName("COBie.Component.Name")).AsString() + ",";
+                                nameList += SharedData.GetParamValue(item, SharedData.ParamMap.GetParamName("COBie.Component.Name"), RevDoc, false, false, "", ref errorParams) + ",";
                             }
-                            SetCellValue(fw, Sht, "ComponentNames", currRow, nameList, ref errorCols);
+                            SetCellValue(fw, Sht, "ComponentNames", currRow, nameList.TrimEnd(','), ref errorCols);
                             // Description
                             SetCellValueParam(fw, Sht, "Description", currRow, ms, SharedData.ParamMap.GetParamName("COBie.System.Description"), ref errorParams, ref errorCols, "", true, false);
 
@@ -941,7 +957,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                                     SetCellValue(fw, Sht, "ExtIdentifier", currRow, ms.UniqueId.ToString(), ref errorCols);
                                 }
                                 // Name List
-                                SetCellValue(fw, Sht, "ComponentNames", currRow, elem.LookupParameter(SharedData.ParamMap.GetParamName("COBie.Component.Name")).AsString(), ref errorCols);
+                                SetCellValue(fw, Sht, "ComponentNames", currRow, SharedData.GetParamValue(elem, SharedData.ParamMap.GetParamName("COBie.Component.Name"), RevDoc, false, false, "", ref errorParams), ref errorCols);
                                 // Description
                                 SetCellValueParam(fw, Sht, "Description", currRow, ms, SharedData.ParamMap.GetParamName("COBie.System.Description"), ref errorParams, ref errorCols, "", true, false);
 
@@ -1351,7 +1367,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                 }
                 // The save check runs after each zone. In unique-lines mode one zone can add
                 // several rows, so saveCount can step past SaveQuantity without being equal to it.
-                if(saveCount == SaveQuantity) { saveCount = 0; fw.SaveSheet(Sht); }
+                if(saveCount >= SaveQuantity) { saveCount = 0; fw.SaveSheet(Sht); }
             }
             fw.SaveSheet(Sht);
 

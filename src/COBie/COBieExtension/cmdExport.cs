@@ -104,6 +104,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 if (SharedData.ParamMap.LoadErrors.Count > 0)
                 {
                     message = "Failed to load parameter map, export could not be completed.";
+                    pge.Close();
                     return Result.Failed;
                 }
                 #endregion
@@ -128,6 +129,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                             templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
                             break;
                         case TaskDialogResult.CommandLink3:
+                            pge.Close();
                             return Result.Cancelled;
                         // If the dialog is closed without a choice, templateFile stays the folder
                         // path. File.Exists then fails for it, and a CreateNew export stops with
@@ -135,6 +137,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         default:
                             break;
                     }
+                    // The sheets are then filled with the default settings.
+                    SharedData.myXS.SettingVM = new Settings.WizardVM(RevDoc);
                 }
                 else
                 {
@@ -145,6 +149,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
                 }
 
+                xlConnector.xlFile cobieFile = null;
                 try
                 {
                     //Copy template file if required
@@ -167,6 +172,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                                     td.MainIcon = TaskDialogIcon.TaskDialogIconWarning;
                                     td.TitleAutoPrefix = false;
                                     td.CommonButtons = TaskDialogCommonButtons.Ok;
+                                    pge.Close();
                                     td.Show();
                                     return Result.Failed;
                                 }
@@ -188,10 +194,11 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     #region Open Excel file
                     // Sheets are looked up below by their exact template names; a sheet that is
                     // absent comes back as null.
-                    xlConnector.xlFile cobieFile = new xlConnector.xlFile(win.myVM.FilePath, true);
+                    cobieFile = new xlConnector.xlFile(win.myVM.FilePath, true);
                     if (cobieFile.LoadError != null)
                     {
                         message = "Failed to open Excel file, new data could not be filled in.";
+                        pge.Close();
                         return Result.Failed;
                     }
 
@@ -346,8 +353,10 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 }
                 catch (Exception ex)
                 {
-                    // The progress window is closed here as well, so it does not stay open after
-                    // an unexpected exception.
+                    // The progress window and the Excel file are closed here as well, so neither
+                    // stays open after an unexpected exception.
+                    if (cobieFile != null)
+                        cobieFile.Close();
                     pge.Close();
                     message = "Failed to export:\n" + ex.ToString();
                     return Result.Failed;
@@ -366,6 +375,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
         {
             if (Sht == null)
                 return new Exception("Sheet was not found in Excel file.");
+            if (SharedData.myXS.ContactVM == null)
+                return new Exception("Contacts could not be read from extensible storage.");
 
             List<string> errorColumns = new List<string>();
             // Row 1 holds the headers that SetCellValue matches column names against.
@@ -382,8 +393,10 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 }
 
                 // Creator and CreationTime are written outside the AllFields loop. CreationTime is
-                // skipped when it has no date, which leaves that cell unwritten rather than "n/a".
-                SetCellValue(Sht, c.Creator.COBieColumn, row, c.CreatorEmail, ref errorColumns);
+                // skipped when it has no date, which leaves that cell unwritten rather than "n/a";
+                // so is a Creator that a contact read from XML lacks.
+                if (c.Creator != null)
+                    SetCellValue(Sht, c.Creator.COBieColumn, row, c.CreatorEmail, ref errorColumns);
                 if (c.CreationTime.ValueAsDate != null)
                 {
                     DateTime creator = c.CreationTime.ValueAsDate.Value;
@@ -650,7 +663,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 if (e.LevelId.IntegerValue == ElementId.InvalidElementId.IntegerValue)
                     SetCellValue(Sht, "FloorName", row, "<Unplaced>", ref errorColumns);
                 else
-                    SetCellValue(Sht, "FloorName", row, RevDoc.Document.GetElement(e.LevelId).LookupParameter(SharedData.ParamMap.GetParamName("COBie.Floor.Name")).AsString(), ref errorColumns);
+                    SetCellValue(Sht, "FloorName", row, SharedData.GetParamValue(RevDoc.Document.GetElement(e.LevelId), SharedData.ParamMap.GetParamName("COBie.Floor.Name"), RevDoc, false, false, "", ref errorParams), ref errorColumns);
 
                 SetCellValueParam(Sht, "Description", row, e, SharedData.ParamMap.GetParamName("COBie.Space.Description"), ref errorParams, ref errorColumns);
 
@@ -764,13 +777,13 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         else
                             SetCellValue(Sht, "ExtIdentifier", row, ms.UniqueId.ToString(), ref errorColumns);
 
-                        // Each member name is followed by a comma, so the cell ends with one, for
-                        // example "A,B,".
+                        // The member names are joined by commas, for example "A,B". A member
+                        // without the name parameter is reported with the other missing parameters.
                         string componentNames = string.Empty;
                         foreach (Element e in ms.Elements)
-                            componentNames += e.LookupParameter(SharedData.ParamMap.GetParamName("COBie.Component.Name")).AsString() + ",";
+                            componentNames += SharedData.GetParamValue(e, SharedData.ParamMap.GetParamName("COBie.Component.Name"), RevDoc, false, false, "", ref errorParams) + ",";
 
-                        SetCellValue(Sht, "ComponentNames", row, componentNames, ref errorColumns);
+                        SetCellValue(Sht, "ComponentNames", row, componentNames.TrimEnd(','), ref errorColumns);
                         SetCellValueParam(Sht, "Description", row, ms, SharedData.ParamMap.GetParamName("COBie.System.Description"), ref errorParams, ref errorColumns);
 
                         if (ExportAttributes)
@@ -803,7 +816,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                             else
                                 SetCellValue(Sht, "ExtIdentifier", row, ms.UniqueId.ToString(), ref errorColumns);
 
-                            SetCellValue(Sht, "ComponentNames", row, e.LookupParameter(SharedData.ParamMap.GetParamName("COBie.Component.Name")).AsString(), ref errorColumns);
+                            SetCellValue(Sht, "ComponentNames", row, SharedData.GetParamValue(e, SharedData.ParamMap.GetParamName("COBie.Component.Name"), RevDoc, false, false, "", ref errorParams), ref errorColumns);
                             SetCellValueParam(Sht, "Description", row, ms, SharedData.ParamMap.GetParamName("COBie.System.Description"), ref errorParams, ref errorColumns);
 
                             if (ExportAttributes)
@@ -1209,8 +1222,9 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         break;
                 }
 
-                // The save check runs once per zone, after all of that zone's rows.
-                if (saveListCount == SaveQuantity)
+                // The save check runs once per zone, after all of that zone's rows, so the count
+                // can step past SaveQuantity.
+                if (saveListCount >= SaveQuantity)
                 {
                     saveListCount = 0;
                     Sht.Save();

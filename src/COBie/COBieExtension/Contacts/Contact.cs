@@ -76,13 +76,15 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
             {
                 if (AllFields.Where(x=> x.Dirty).Count() > 0)
                     return true;
-                return Creator.Dirty;
+                // A contact read from XML without a creator has no Creator field.
+                return Creator != null && Creator.Dirty;
             }
             set
             {
                 // Any assignment, true or false, clears every field's flag. The assigned value is
                 // never stored.
-                Creator.Dirty = false;
+                if (Creator != null)
+                    Creator.Dirty = false;
                 foreach (ContactField ctF in AllFields)
                 {
                     ctF.Dirty = false;

@@ -246,8 +246,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 // Clear() raises Reset with no OldItems, so the names are rebuilt from what Params
                 // holds afterwards. That is an empty list after a plain Clear.
                 case NotifyCollectionChangedAction.Reset:
-                    // rebuild all parameter names
-                    allParamNames = Params.Select(x => x.ParamName).ToList();
+                    // rebuild all parameter names, in the same list that paramNames hands out
+                    allParamNames.Clear();
+                    allParamNames.AddRange(Params.Select(x => x.ParamName));
                     break;
                 default:
                     break;

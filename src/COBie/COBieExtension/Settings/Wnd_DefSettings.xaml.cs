@@ -406,8 +406,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                         {
                             // exec_Save ignores its sender and arguments, so null is passed. On
                             // success it clears isDirty and shows the confirmation before the
-                            // window closes.
+                            // window closes; a failed save leaves isDirty set, and the window
+                            // stays open so the settings are not lost.
                             exec_Save(null, null);
+                            if (myVM.SettingMgr.isDirty)
+                            {
+                                e.Cancel = true;
+                                return;
+                            }
                             break;
                         }
                     case MessageBoxResult.No:

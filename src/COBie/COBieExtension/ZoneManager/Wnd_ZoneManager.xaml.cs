@@ -106,7 +106,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     // The integer id list keeps each category to a single entry.
                     foreach (Element e in new FilteredElementCollector(Doc, TmpView.Id).WhereElementIsNotElementType())
                     {
-                        if (e.Category.AllowsBoundParameters && !lstIntCats.Contains(e.Category.Id.IntegerValue))
+                        if (e.Category != null && e.Category.AllowsBoundParameters && !lstIntCats.Contains(e.Category.Id.IntegerValue))
                         {
                             lstCats.Add(e.Category);
                             lstIntCats.Add(e.Category.Id.IntegerValue);

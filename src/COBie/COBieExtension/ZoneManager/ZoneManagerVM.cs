@@ -411,11 +411,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 			}
 			SharedData.myXS.GetZones(this, new UIDocument(Doc));
 
-			// Zones loaded by GetZones get only SelectionChange; PropertyChanged is hooked just
-			// for zones added later.
+			// Zones loaded by GetZones are hooked here as zonesChanged hooks zones added later.
 			foreach (ZoneData zone in Zones)
 			{
 				zone.SelectionChange += zoneSelChange;
+				zone.PropertyChanged += zonePropChange;
 			}
 
 		}
