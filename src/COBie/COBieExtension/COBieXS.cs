@@ -8,21 +8,21 @@ namespace DORRENO.Revit.COBie.COBieExtension
 {
   public class COBieXS
   {
-    private DORRENO.Revit.COBie.COBieExtension.Contacts.ContactDialogVM _contactVM = null;
-    private DORRENO.Revit.COBie.COBieExtension.Settings.WizardVM _wizard = null;
-    private DORRENO.Revit.COBie.COBieExtension.Contacts.ReferenceManager _refMgr = null;
+    private Contacts.ContactDialogVM _contactVM = null;
+    private Settings.WizardVM _wizard = null;
+    private Contacts.ReferenceManager _refMgr = null;
     public DORRENO.Revit.Common.XSMgr.XSManager XSMgr { get; set; }
     public DORRENO.Revit.Common.XSMgr.XSManager XSMgrZones { get; set; }
     public bool xsError { get { return XSMgr.StartupError; } }
     public bool xsErrorZones { get { return this.XSMgrZones.StartupError; } }
     public bool SettingsInitialized { get { return _wizard != null; } }
-    public DORRENO.Revit.COBie.COBieExtension.Settings.WizardVM SettingVM
+    public Settings.WizardVM SettingVM
     {
       get
       {
         if (_wizard == null && XSMgr.StartupError == false)
         {
-          this._wizard = new DORRENO.Revit.COBie.COBieExtension.Settings.WizardVM();
+          this._wizard = new Settings.WizardVM();
           string xml = this.XSMgr.getFieldData(SharedData.XSSettingsName);
           this._wizard.Initialize(this.RevDoc, xml);
         }
@@ -31,7 +31,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
       set { _wizard = value; }
     }
 
-    public DORRENO.Revit.COBie.COBieExtension.Contacts.ContactDialogVM ContactVM
+    public Contacts.ContactDialogVM ContactVM
     {
       get
       {
@@ -44,7 +44,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
       set { _contactVM = value; }
     }
 
-    public DORRENO.Revit.COBie.COBieExtension.Contacts.ReferenceManager RefMgr
+    public Contacts.ReferenceManager RefMgr
     {
       get {
         if (_refMgr == null && XSMgr.StartupError == false)
@@ -88,7 +88,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
       return this.XSMgr.getFieldData(SharedData.XSSettingsName);
     }
 
-    public Exception GetZones(DORRENO.Revit.COBie.COBieExtension.ZoneManager.ZoneManagerVM vm, Autodesk.Revit.UI.UIDocument RevDoc)
+    public Exception GetZones(ZoneManager.ZoneManagerVM vm, Autodesk.Revit.UI.UIDocument RevDoc)
     {
       if (this.XSMgrZones == null || this.XSMgrZones.StartupError != false)
       {
@@ -112,14 +112,14 @@ namespace DORRENO.Revit.COBie.COBieExtension
           doc.LoadXml(xml);
           foreach (XmlNode node in doc.GetElementsByTagName("Zone"))
           {
-            DORRENO.Revit.COBie.COBieExtension.ZoneManager.ZoneData zone;
+            ZoneManager.ZoneData zone;
             if (node.Attributes["ID"] == null)
             {
-              zone = new DORRENO.Revit.COBie.COBieExtension.ZoneManager.ZoneData(node.Attributes["Name"].Value, "");
+              zone = new ZoneManager.ZoneData(node.Attributes["Name"].Value, "");
             }
             else
             {
-              zone = new DORRENO.Revit.COBie.COBieExtension.ZoneManager.ZoneData(node.Attributes["Name"].Value, node.Attributes["ID"].Value);
+              zone = new ZoneManager.ZoneData(node.Attributes["Name"].Value, node.Attributes["ID"].Value);
             }
             zone.Category = node.Attributes["Category"].Value;
             zone.Description = node.Attributes["Description"].Value;
@@ -128,7 +128,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
             foreach (XmlNode ndSpace in node.ChildNodes)
             {
-              DORRENO.Revit.COBie.COBieExtension.ZoneManager.SpaceData spaceData = vm.AllSpaces.Where<DORRENO.Revit.COBie.COBieExtension.ZoneManager.SpaceData>(x => x.ID == ndSpace.Attributes["ID"].Value).FirstOrDefault<DORRENO.Revit.COBie.COBieExtension.ZoneManager.SpaceData>();
+              ZoneManager.SpaceData spaceData = vm.AllSpaces.Where(x => x.ID == ndSpace.Attributes["ID"].Value).FirstOrDefault();
               if (spaceData != null)
               {
                 zone.Spaces.Add(spaceData);
@@ -144,7 +144,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
       }
       return null;
     }
-    public Exception SaveZones(DORRENO.Revit.COBie.COBieExtension.ZoneManager.ZoneManagerVM vm)
+    public Exception SaveZones(ZoneManager.ZoneManagerVM vm)
     {
       if (this.XSMgrZones == null || this.XSMgrZones.StartupError != false)
       {
@@ -165,7 +165,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         // 1) Contacts & References
         Guid guid = new Guid("9de4afdf-2410-4a07-bb5a-31533f8536e8");
         Autodesk.Revit.DB.ExtensibleStorage.Schema sch = Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(guid);
-        if (!(sch == null) & this.XSMgr != null && this.XSMgr.StartupError != true)
+        if (sch != null && this.XSMgr != null && this.XSMgr.StartupError != true)
         {
           Autodesk.Revit.DB.ExtensibleStorage.Entity ent = pInfo.GetEntity(sch);
           if (ent.IsValid())
@@ -177,9 +177,9 @@ namespace DORRENO.Revit.COBie.COBieExtension
             IdsOld = ent.Get<string>(sch.GetField("IDList"));
             SettingsOld = ent.Get<string>(sch.GetField("Settings"));
 
-            bool stored = this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, xmlOld, "Upgrade Contacts");
-            stored &= this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactIDsName, IdsOld, "Upgrade References");
-            stored &= this.XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSSettingsName, SettingsOld, "Upgrade Settings");
+            bool stored = this.XSMgr.setFieldData(SharedData.XSContactsName, xmlOld, "Upgrade Contacts");
+            stored &= this.XSMgr.setFieldData(SharedData.XSContactIDsName, IdsOld, "Upgrade References");
+            stored &= this.XSMgr.setFieldData(SharedData.XSSettingsName, SettingsOld, "Upgrade Settings");
 
             // The old schema is erased only once all its data is stored in the new one.
             if (stored)
@@ -202,14 +202,14 @@ namespace DORRENO.Revit.COBie.COBieExtension
         // 2) Zones
         Guid guidZones = new Guid("aeccc270-1699-451a-a27f-ba7d9ddaa207");
         Autodesk.Revit.DB.ExtensibleStorage.Schema schZones = Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(guidZones);
-        if (!(schZones == null) & this.XSMgrZones != null && this.XSMgrZones.StartupError != true)
+        if (schZones != null && this.XSMgrZones != null && this.XSMgrZones.StartupError != true)
         {
           Autodesk.Revit.DB.ExtensibleStorage.Entity ent = pInfo.GetEntity(schZones);
           bool stored = false;
           if (ent.IsValid())
           {
             string zonexmlOld = ent.Get<string>(schZones.GetField("Zones"));
-            stored = this.XSMgrZones.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSZoneName, zonexmlOld, "Upgrade Zones");
+            stored = this.XSMgrZones.setFieldData(SharedData.XSZoneName, zonexmlOld, "Upgrade Zones");
           }
           // As for the contacts, the old zones are erased only once they are stored in the new schema.
           if (stored)
@@ -234,13 +234,13 @@ namespace DORRENO.Revit.COBie.COBieExtension
     private void LoadContactsAndReferences()
     {
       bool STKContacts = false;
-      string contactsXml = XSMgr.getFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName);
-      string refIDs = this.XSMgr.getFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactIDsName);
-      _refMgr = new DORRENO.Revit.COBie.COBieExtension.Contacts.ReferenceManager(refIDs, this.RevDoc.Application.Application.Username);
+      string contactsXml = XSMgr.getFieldData(SharedData.XSContactsName);
+      string refIDs = this.XSMgr.getFieldData(SharedData.XSContactIDsName);
+      _refMgr = new Contacts.ReferenceManager(refIDs, this.RevDoc.Application.Application.Username);
 
-      if (SharedData.ParamMap.System == DORRENO.Revit.COBie.COBieExtension.ParameterMap.ParameterSystems.Toolkit)
+      if (SharedData.ParamMap.System == ParameterMap.ParameterSystems.Toolkit)
       {
-        Autodesk.Revit.DB.Parameter pARem = this.RevDoc.Document.ProjectInformation.LookupParameter("AcCOBie_StoredCOBieContacts");
+        Autodesk.Revit.DB.Parameter pARem = this.RevDoc.Document.ProjectInformation.LookupParameter(AcCOBie.StoredCOBieContacts.kParamName);
         if (pARem != null)
         {
           AcCOBie.StoredCOBieContacts _storedinfo = null;
@@ -253,16 +253,16 @@ namespace DORRENO.Revit.COBie.COBieExtension
               System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
               binaryFormatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
               binaryFormatter.Binder = new RalsaTra.SimpleSerializationBinder();
-              byte[] _materialByteData = Convert.FromBase64String(tmp);
+              byte[] contactBytes = Convert.FromBase64String(tmp);
               int count;
-              count = BitConverter.ToInt32(_materialByteData, 0);
-              System.IO.MemoryStream ms = new System.IO.MemoryStream(_materialByteData, 4, _materialByteData.Length - 4);
+              count = BitConverter.ToInt32(contactBytes, 0);
+              System.IO.MemoryStream ms = new System.IO.MemoryStream(contactBytes, 4, contactBytes.Length - 4);
               ms.Position = 0;
 
               _storedinfo = binaryFormatter.Deserialize(ms) as AcCOBie.StoredCOBieContacts;
 
               _contactVM = new Contacts.ContactDialogVM();
-              DORRENO.Revit.COBie.COBieExtension.Contacts.Contact cUpgrade = new Contacts.Contact("toolkit@upgrade", "toolkit@upgrade", "<Unknown>", "<Unknown>", DateTime.Now);
+              Contacts.Contact cUpgrade = new Contacts.Contact("toolkit@upgrade", "toolkit@upgrade", "<Unknown>", "<Unknown>", DateTime.Now);
               _contactVM.Contacts.Add(cUpgrade);
               foreach (KeyValuePair<string, AcCOBie.COBieContact> pair in _storedinfo.DictContacts)
               {
@@ -273,8 +273,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
               // Set only once every toolkit contact is converted; until then the stored contacts
               // are loaded below instead.
               STKContacts = true;
-              bool stored = XSMgr.setFieldData(DORRENO.Revit.COBie.COBieExtension.SharedData.XSContactsName, _contactVM.GetXml().OuterXml, "Store upgraded contacts in Extensible Storage");
-              foreach (DORRENO.Revit.COBie.COBieExtension.Contacts.Contact cr in _contactVM.Contacts)
+              bool stored = XSMgr.setFieldData(SharedData.XSContactsName, _contactVM.GetXml().OuterXml, "Store upgraded contacts in Extensible Storage");
+              foreach (Contacts.Contact cr in _contactVM.Contacts)
               {
                 cr.SetupRefMgrSubscription(this.RefMgr);
               }
@@ -306,7 +306,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         this.ContactVM = new Contacts.ContactDialogVM(contactsXml, RefMgr);
         if (this.ContactVM.LoadError == null)
         {
-          foreach (DORRENO.Revit.COBie.COBieExtension.Contacts.Contact cr in this.ContactVM.Contacts)
+          foreach (Contacts.Contact cr in this.ContactVM.Contacts)
           {
             cr.SetupRefMgrSubscription(this.RefMgr);
           }
