@@ -83,7 +83,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             // application and modal to it.
             wndHelper.Owner = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
 
-            // ShowDialog returns a nullable bool. Both false and null are treated as a cancel.
+            // ShowDialog returns a nullable bool; false, a close without OK, is treated as a cancel.
             if (!(bool)wndExport.ShowDialog()) {
                 // User hit the cancel button, we don't need to go any further.
                 return Autodesk.Revit.UI.Result.Cancelled;
@@ -121,7 +121,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             
             // The template workbooks are looked up in the folder of the assembly that holds
             // cmdExport. Only a file name is added to this path further down.
-            string exportPath = Path.GetDirectoryName(typeof(cmdExport).Assembly.Location);
+            string templatePath = Path.GetDirectoryName(typeof(cmdExport).Assembly.Location);
             #endregion
 
             #region Get Parameter map
@@ -162,19 +162,19 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             if (SharedData.myXS == null || SharedData.myXS.SettingVM == null) {
                 Autodesk.Revit.UI.TaskDialog tdTemplateError = new Autodesk.Revit.UI.TaskDialog("Template Failed");
                 tdTemplateError.MainInstruction = "Failed to read template setting";
-                tdTemplateError.MainContent = "The template has not been set or could not be read properly from Extensible Storage, please select an option below."; ;
+                tdTemplateError.MainContent = "The template has not been set or could not be read properly from Extensible Storage, please select an option below.";
                 tdTemplateError.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink1, "Export using USA Template");
                 tdTemplateError.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink2, "Export using UK Template");
                 tdTemplateError.AddCommandLink(Autodesk.Revit.UI.TaskDialogCommandLinkId.CommandLink3, "Cancel Export");
-                // The dialog can also be dismissed without choosing a link. exportPath then stays
+                // The dialog can also be dismissed without choosing a link. templatePath then stays
                 // as the bare folder, File.Exists is false for it, and the create-new branch
                 // reports that the template was not found.
                 switch (tdTemplateError.Show()) {
                     case Autodesk.Revit.UI.TaskDialogResult.CommandLink1:
-                        exportPath = Path.Combine(exportPath, "COBie.Extension.Template.USA.xlsx");
+                        templatePath = Path.Combine(templatePath, "COBie.Extension.Template.USA.xlsx");
                         break;
                     case Autodesk.Revit.UI.TaskDialogResult.CommandLink2:
-                        exportPath = Path.Combine(exportPath, "COBie.Extension.Template.UK.xlsx");
+                        templatePath = Path.Combine(templatePath, "COBie.Extension.Template.UK.xlsx");
                         break;
                     case Autodesk.Revit.UI.TaskDialogResult.CommandLink3:
                         wndProgress.Close();
@@ -185,9 +185,9 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             } else {
                 // The stored setting chooses the USA or UK template file.
                 if (SharedData.myXS.SettingVM.SettingMgr.General.USTemplate) {
-                    exportPath = Path.Combine(exportPath, "COBie.Extension.Template.USA.xlsx");
+                    templatePath = Path.Combine(templatePath, "COBie.Extension.Template.USA.xlsx");
                 } else {
-                    exportPath = Path.Combine(exportPath, "COBie.Extension.Template.UK.xlsx");
+                    templatePath = Path.Combine(templatePath, "COBie.Extension.Template.UK.xlsx");
                 }
             }
 
@@ -196,7 +196,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
             try {
                 if (wndExport.myVM.CreateNew) {
                     SharedData.Log.AddLine("Create New", modCode);
-                    if (File.Exists(exportPath)) { // Check to see if the template exists
+                    if (File.Exists(templatePath)) { // Check to see if the template exists
                         SharedData.Log.AddLine("Template Exists", modCode);
 
                         // File.Copy is called without overwrite, so it throws if the target
@@ -223,10 +223,10 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                             }
                         }
 
-                        SharedData.Log.AddLine("Copying Template to new file: " + exportPath + " / " + wndExport.myVM.FilePath, modCode);
+                        SharedData.Log.AddLine("Copying Template to new file: " + templatePath + " / " + wndExport.myVM.FilePath, modCode);
                         // The new workbook starts as an exact copy of the template, so sheet
                         // names, header rows and the row 2 styles all come from the template.
-                        File.Copy(exportPath, wndExport.myVM.FilePath);
+                        File.Copy(templatePath, wndExport.myVM.FilePath);
                     } else { // Template does not exist, cannot create a file to export to
                         SharedData.Log.AddLine("Template does not exist", modCode);
                         wndProgress.Close();
@@ -272,11 +272,11 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                 }
                 // Cache the header rows, this speeds up reading and writing of 
                 // cells in large datasets by about 25%
-                xlConnector.xlError xlCacheHeaders = fw.CacheAllHeaders();
-                if(xlCacheHeaders != null) {
-                    SharedData.Log.AddLine("File Wrapper load error: " + xlCacheHeaders.UIText + " : " + xlCacheHeaders.eType.ToString(), modCode);
-                    if(xlCacheHeaders.Ex != null) {
-                        SharedData.Log.AddLine(xlCacheHeaders.Ex.ToString());
+                xlConnector.xlError cacheError = fw.CacheAllHeaders();
+                if(cacheError != null) {
+                    SharedData.Log.AddLine("File Wrapper load error: " + cacheError.UIText + " : " + cacheError.eType.ToString(), modCode);
+                    if(cacheError.Ex != null) {
+                        SharedData.Log.AddLine(cacheError.Ex.ToString());
                     }
                     message = "Failed to open Excel file, new data could not be filled in.";
                     fw.Close();
@@ -1055,7 +1055,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                 currRow = fw.GetLastUsedCell(Sht) + 1;
             }
 
-            int saveQuantity = 0;
+            int saveCount = 0;
             
             // List of parameters to skip as they've been handled earlier
             List<string> skipParams = new List<string>();
@@ -1127,8 +1127,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     #endregion
 
                     currRow++;
-                    saveQuantity++;
-                    if(saveQuantity == SaveQuantity) { saveQuantity = 0; fw.SaveSheet(Sht); }
+                    saveCount++;
+                    if(saveCount == SaveQuantity) { saveCount = 0; fw.SaveSheet(Sht); }
                 }
                 // Once done with this run through, clear extra types
                 ExtraTypes.Clear();
@@ -1188,7 +1188,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                 currRow = fw.GetLastUsedCell(Sht) + 1;
             }
 
-            int saveQuantity = 0;
+            int saveCount = 0;
 
             // The parameter map only takes 1 string to lookup a parameter name,
             // we need to have assettype?component/type so this is a work around
@@ -1254,8 +1254,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     #endregion
 
                     currRow++;
-                    saveQuantity++;
-                    if(saveQuantity == SaveQuantity) { saveQuantity = 0; fw.SaveSheet(Sht); }
+                    saveCount++;
+                    if(saveCount == SaveQuantity) { saveCount = 0; fw.SaveSheet(Sht); }
                 }
                 // Clear extra components once we've exported for this category
                 ExtraComponents.Clear();
@@ -1616,8 +1616,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         // Revit will automatically default to using (0,0,0) for unplaced elements, however
                         // the standard method of doing room boxes requires some checking for null - so
                         // just call this manually.
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_LowerLeft", "Box-lowerleft", null, refSheet, ref errorParams, ref errorColumns);
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_UpperRightLeft", "Box-upperright", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_LowerLeft", "Box-lowerleft", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_UpperRightLeft", "Box-upperright", null, refSheet, ref errorParams, ref errorColumns);
                     } else {
                         // The box comes from the room's closed shell geometry rather than from the
                         // element bounding box.
@@ -1629,7 +1629,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     if (lp != null) {
                         pPt = lp.Point;
                     } else {
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_Location", "Point", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_Location", "Point", null, refSheet, ref errorParams, ref errorColumns);
                     }
                 }
             } else if (e is Autodesk.Revit.DB.Mechanical.Space) {
@@ -1640,8 +1640,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                         // Revit will automatically default to using (0,0,0) for unplaced elements, however
                         // the standard method of doing room boxes requires some checking for null - so
                         // just call this manually.
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_LowerLeft", "Box-lowerleft", null, refSheet, ref errorParams, ref errorColumns);
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_UpperRightLeft", "Box-upperright", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_LowerLeft", "Box-lowerleft", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_UpperRightLeft", "Box-upperright", null, refSheet, ref errorParams, ref errorColumns);
                     } else {
                         bb = r.ClosedShell.GetBoundingBox();
                     }
@@ -1650,7 +1650,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     if (lp != null) {
                         pPt = lp.Point;
                     } else {
-                        ExportPoint(fw, e, eName, (XYZ)null, eName + "_Location", "Point", null, refSheet, ref errorParams, ref errorColumns);
+                        ExportPoint(fw, e, eName, null, eName + "_Location", "Point", null, refSheet, ref errorParams, ref errorColumns);
                     }
                 }
             } else {
@@ -1678,7 +1678,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
                     } else {
                         bb = e.get_BoundingBox(null);
                         if (bb == null) {
-                            ExportPoint(fw, e, eName, (XYZ)null, eName + "_Location", "Point", rotClock, refSheet, ref errorParams, ref errorColumns);
+                            ExportPoint(fw, e, eName, null, eName + "_Location", "Point", rotClock, refSheet, ref errorParams, ref errorColumns);
                         } else {
                             pPt = GetBoundingBoxCenter(bb);
                         }

@@ -69,13 +69,13 @@ namespace DORRENO.Revit.COBie.COBieExtension
             Export.Wnd_Export win = new Export.Wnd_Export();
             System.Windows.Interop.WindowInteropHelper wih = new System.Windows.Interop.WindowInteropHelper(win);
             // Owning the dialog by the Revit main window keeps it in front of Revit.
-            wih.Owner = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+            wih.Owner = Process.GetCurrentProcess().MainWindowHandle;
 
             if (win.ShowDialog().Value)
             {
                 Dlg_Progress pge = new Dlg_Progress();
                 System.Windows.Interop.WindowInteropHelper wih2 = new System.Windows.Interop.WindowInteropHelper(pge);
-                wih2.Owner = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+                wih2.Owner = Process.GetCurrentProcess().MainWindowHandle;
                 WriteModes writeMode = WriteModes.Overwrite;
                 if (win.myVM.AppendExisting)
                     writeMode = WriteModes.Append;
@@ -93,7 +93,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
                 // This starts as the add-in's folder; a template file name is joined onto it
                 // below.
-                string templateFile = System.IO.Path.GetDirectoryName(typeof(cmdExport).Assembly.Location);
+                string templateFile = Path.GetDirectoryName(typeof(cmdExport).Assembly.Location);
                 #region Revit Setup
                 RevDoc = commandData.Application.ActiveUIDocument;
                 RevitInfo = RevDoc.Application.Application.VersionName + ", Build: " + RevDoc.Application.Application.VersionBuild;
@@ -123,10 +123,10 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     switch (td.Show())
                     {
                         case TaskDialogResult.CommandLink1:
-                            templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.USA.xlsx");
+                            templateFile = Path.Combine(templateFile, "COBie.Extension.Template.USA.xlsx");
                             break;
                         case TaskDialogResult.CommandLink2:
-                            templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
+                            templateFile = Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
                             break;
                         case TaskDialogResult.CommandLink3:
                             pge.Close();
@@ -144,9 +144,9 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 {
                     // A stored setting decides the template without asking the user.
                     if (SharedData.myXS.SettingVM.SettingMgr.General.USTemplate)
-                        templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.USA.xlsx");
+                        templateFile = Path.Combine(templateFile, "COBie.Extension.Template.USA.xlsx");
                     else
-                        templateFile = System.IO.Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
+                        templateFile = Path.Combine(templateFile, "COBie.Extension.Template.UK.xlsx");
                 }
 
                 xlConnector.xlFile cobieFile = null;
@@ -340,7 +340,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Open Exported File");
                         td.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Don't Open & Return to Revit");
                         if (td.Show() == TaskDialogResult.CommandLink1)
-                            System.Diagnostics.Process.Start(win.myVM.FilePath);
+                            Process.Start(win.myVM.FilePath);
 
                         return Result.Succeeded;
                     }
@@ -399,8 +399,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     SetCellValue(Sht, c.Creator.COBieColumn, row, c.CreatorEmail, ref errorColumns);
                 if (c.CreationTime.ValueAsDate != null)
                 {
-                    DateTime creator = c.CreationTime.ValueAsDate.Value;
-                    SetCellValue(Sht, c.CreationTime.COBieColumn, row, creator.ToString(SharedData.DateTimeFormat), ref errorColumns);
+                    DateTime creationTime = c.CreationTime.ValueAsDate.Value;
+                    SetCellValue(Sht, c.CreationTime.COBieColumn, row, creationTime.ToString(SharedData.DateTimeFormat), ref errorColumns);
                 }
 
                 //setting Revit Extension columns
@@ -643,7 +643,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 // The SpatialElement collector also returns other spatial kinds, such as areas;
                 // only rooms and spaces are exported.
-                if (!(e is Autodesk.Revit.DB.Architecture.Room) && !(e is Autodesk.Revit.DB.Mechanical.Space))
+                if (!(e is Room) && !(e is Autodesk.Revit.DB.Mechanical.Space))
                     continue;
 
                 if (!SharedData.ShouldElementExport(e))
@@ -1176,45 +1176,45 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
 
             ZoneManagerVM zmvm = new ZoneManagerVM(RevDoc.Document, null);
-            foreach (ZoneData c in zmvm.Zones)
+            foreach (ZoneData zd in zmvm.Zones)
             {
                 //ID is not from the Revit model
                 switch (SharedData.myXS.SettingVM.SettingMgr.Names.ListOptionZones)
                 {
                     case SettingsNames.ListOptions.AsDelimitedList:
-                        SetCellValue(Sht, "Name", row, c.Name, ref errorColumns);
-                        SetCellValue(Sht, "CreatedBy", row, c.CreatedBy, ref errorColumns);
-                        SetCellValue(Sht, "CreatedOn", row, c.CreatedOn, ref errorColumns);
-                        SetCellValue(Sht, "Category", row, c.Category, ref errorColumns);
+                        SetCellValue(Sht, "Name", row, zd.Name, ref errorColumns);
+                        SetCellValue(Sht, "CreatedBy", row, zd.CreatedBy, ref errorColumns);
+                        SetCellValue(Sht, "CreatedOn", row, zd.CreatedOn, ref errorColumns);
+                        SetCellValue(Sht, "Category", row, zd.Category, ref errorColumns);
                         // Zone space names come from the same Space-name parameter as the Space
                         // sheet, so the names match.
-                        SetCellValue(Sht, "SpaceNames", row, GetDelimitedSpaceString(c), ref errorColumns);
+                        SetCellValue(Sht, "SpaceNames", row, GetDelimitedSpaceString(zd), ref errorColumns);
 
                         //setting Revit Extension columns
                         SetCellValue(Sht, "ExtSystem", row, RevitInfo, ref errorColumns);
                         SetCellValue(Sht, "ExtObject", row, typeof(ZoneData).ToString(), ref errorColumns);
-                        SetCellValue(Sht, "ExtIdentifier", row, c.ID.ToString(), ref errorColumns);
+                        SetCellValue(Sht, "ExtIdentifier", row, zd.ID.ToString(), ref errorColumns);
 
-                        SetCellValue(Sht, "Description", row, c.Description, ref errorColumns);
+                        SetCellValue(Sht, "Description", row, zd.Description, ref errorColumns);
 
                         row++;
                         saveListCount++;
                         break;
                     case SettingsNames.ListOptions.AsUniqueLines:
-                        foreach (SpaceData sd in c.Spaces)
+                        foreach (SpaceData sd in zd.Spaces)
                         {
-                            SetCellValue(Sht, "Name", row, c.Name, ref errorColumns);
-                            SetCellValue(Sht, "CreatedBy", row, c.CreatedBy, ref errorColumns);
-                            SetCellValue(Sht, "CreatedOn", row, c.CreatedOn, ref errorColumns);
-                            SetCellValue(Sht, "Category", row, c.Category, ref errorColumns);
+                            SetCellValue(Sht, "Name", row, zd.Name, ref errorColumns);
+                            SetCellValue(Sht, "CreatedBy", row, zd.CreatedBy, ref errorColumns);
+                            SetCellValue(Sht, "CreatedOn", row, zd.CreatedOn, ref errorColumns);
+                            SetCellValue(Sht, "Category", row, zd.Category, ref errorColumns);
                             SetCellValue(Sht, "SpaceNames", row, GetExportFromSpaceData(sd), ref errorColumns);
 
                             //setting Revit Extension columns
                             SetCellValue(Sht, "ExtSystem", row, RevitInfo, ref errorColumns);
                             SetCellValue(Sht, "ExtObject", row, typeof(ZoneData).ToString(), ref errorColumns);
-                            SetCellValue(Sht, "ExtIdentifier", row, c.ID.ToString(), ref errorColumns);
+                            SetCellValue(Sht, "ExtIdentifier", row, zd.ID.ToString(), ref errorColumns);
 
-                            SetCellValue(Sht, "Description", row, c.Description, ref errorColumns);
+                            SetCellValue(Sht, "Description", row, zd.Description, ref errorColumns);
 
                             row++;
                             saveListCount++;
@@ -1292,7 +1292,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// </summary>
         private void SetCellValueParam(xlConnector.xlSheet Sht, string colHeader, uint row, Element e, string paramName, ref List<string> errorParams, ref List<string> errorColumns, string defaultOverride = "", bool OverrideZero = true, bool OverrideNegative = false)
         {
-            Autodesk.Revit.DB.Parameter p = e.LookupParameter(paramName);
+            Parameter p = e.LookupParameter(paramName);
             if (p != null)
                 SetCellValueParam(Sht, colHeader, row, p, ref errorParams, ref errorColumns, defaultOverride, OverrideZero, OverrideNegative);
             else
@@ -1304,7 +1304,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         }
         private void SetCellValueParam(xlConnector.xlSheet Sht, string colHeader, uint row, Element e, BuiltInParameter bip, ref List<string> errorParams, ref List<string> errorColumns, string defaultOverride = "", bool OverrideZero = true, bool OverrideNegative = false)
         {
-            Autodesk.Revit.DB.Parameter p = e.get_Parameter(bip);
+            Parameter p = e.get_Parameter(bip);
             if (p != null)
                 SetCellValueParam(Sht, colHeader, row, p, ref errorParams, ref errorColumns, defaultOverride, OverrideZero, OverrideNegative);
             else
@@ -1317,7 +1317,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// When a default is given, an empty or "0" result is replaced by that default. Without a
         /// default, a "0" stays.
         /// </summary>
-        private void SetCellValueParam(xlConnector.xlSheet Sht, string colHeader, uint row, Autodesk.Revit.DB.Parameter p, ref List<string> errorParams, ref List<string> errorColumns, string defaultOverride = "", bool OverrideZero = true, bool OverrideNegative = false)
+        private void SetCellValueParam(xlConnector.xlSheet Sht, string colHeader, uint row, Parameter p, ref List<string> errorParams, ref List<string> errorColumns, string defaultOverride = "", bool OverrideZero = true, bool OverrideNegative = false)
         {
             string paramValue = SharedData.GetParamValue(p, RevDoc, OverrideZero, OverrideNegative, defaultOverride, ref errorParams);
             if (!String.IsNullOrEmpty(defaultOverride))
@@ -1346,8 +1346,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 {
                     // The parameters are fetched again for every exportable name. Only the first
                     // parameter with a matching name is used.
-                    IList<Autodesk.Revit.DB.Parameter> parms = e.GetOrderedParameters();
-                    Autodesk.Revit.DB.Parameter p = parms.Where(x => x.Definition.Name == param).FirstOrDefault();
+                    IList<Parameter> parms = e.GetOrderedParameters();
+                    Parameter p = parms.Where(x => x.Definition.Name == param).FirstOrDefault();
                     if (p != null)
                     { 
                         SetCellValue(AttributeSheet, "Name", attCurrentRow, p.Definition.Name, ref errorColumns);
@@ -1380,7 +1380,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                         SetCellValueParam(AttributeSheet, "Value", attCurrentRow, p, ref errorParams, ref errorColumns);
                         SetCellValue(AttributeSheet, "Unit", attCurrentRow, GetUnitString(p), ref errorColumns);
                         SetCellValue(AttributeSheet, "ExtSystem", attCurrentRow, RevitInfo, ref errorColumns);
-                        SetCellValue(AttributeSheet, "ExtObject", attCurrentRow, typeof(Autodesk.Revit.DB.Parameter).ToString(), ref errorColumns);
+                        SetCellValue(AttributeSheet, "ExtObject", attCurrentRow, typeof(Parameter).ToString(), ref errorColumns);
                         SetCellValue(AttributeSheet, "ExtIdentifier", attCurrentRow, p.Id.IntegerValue.ToString(), ref errorColumns);
                         SetCellValue(AttributeSheet, "Description", attCurrentRow, String.Empty, ref errorColumns);
                         SetCellValue(AttributeSheet, "AllowedValues", attCurrentRow, String.Empty, ref errorColumns);
@@ -1394,7 +1394,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// </summary>
         private string GetExportCategory(Element e, string paramName)
         {
-            Autodesk.Revit.DB.Parameter p = e.LookupParameter(paramName);
+            Parameter p = e.LookupParameter(paramName);
             if (p == null || p.StorageType != StorageType.String || String.IsNullOrEmpty(p.AsString()))
             {
                 //try the hierchal cat methods
@@ -1417,9 +1417,9 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// Returns the value for one priority option. "n/a" is returned only for the NA option; a
         /// missing parameter gives an empty string.
         /// </summary>
-        private string GetSettingValue(Autodesk.Revit.DB.Element e, SettingsGeneral.PriorityOptions opt)
+        private string GetSettingValue(Element e, SettingsGeneral.PriorityOptions opt)
         {
-            Autodesk.Revit.DB.Parameter p = null;
+            Parameter p = null;
 
             switch (opt)
             {
@@ -1430,8 +1430,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     p = e.get_Parameter(BuiltInParameter.KEYNOTE_PARAM);
                     break;
                 case SettingsGeneral.PriorityOptions.OmniClass:
-                    Autodesk.Revit.DB.Parameter paramOmniClass = e.get_Parameter(BuiltInParameter.OMNICLASS_CODE);
-                    Autodesk.Revit.DB.Parameter paramOmniClassVal = e.get_Parameter(BuiltInParameter.OMNICLASS_DESCRIPTION);
+                    Parameter paramOmniClass = e.get_Parameter(BuiltInParameter.OMNICLASS_CODE);
+                    Parameter paramOmniClassVal = e.get_Parameter(BuiltInParameter.OMNICLASS_DESCRIPTION);
 
                     if (paramOmniClass != null && paramOmniClassVal != null)
                     {
@@ -1476,7 +1476,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// Returns the unit label for area, volume, length and currency parameters, and an empty
         /// string for anything else. The Default setting uses Revit's catalog string.
         /// </summary>
-        private string GetUnitString(Autodesk.Revit.DB.Parameter p)
+        private string GetUnitString(Parameter p)
         {
             UnitType ut = p.Definition.UnitType;
             switch (ut)
@@ -1532,7 +1532,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// </summary>
         private string CheckOverrideParameter(string OverrideParamName, Element e, string DefaultValue)
         {
-            Autodesk.Revit.DB.Parameter p = e.LookupParameter(OverrideParamName);
+            Parameter p = e.LookupParameter(OverrideParamName);
             if (p == null)
                 return DefaultValue;
 
@@ -1568,7 +1568,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             if (!string.IsNullOrEmpty(val))
                 return val;
 
-            Autodesk.Revit.DB.Parameter p = e.get_Parameter(DefaultParameter);
+            Parameter p = e.get_Parameter(DefaultParameter);
             if (p != null)
             {
                 switch (p.StorageType)
@@ -1589,7 +1589,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         /// </summary>
         private string CheckOverrideParameterDouble(string OverrideParamName, Element e, double DefaultValue, SharedData.UnitTypes unitType, bool UseNAIfNegative)
         {
-            Autodesk.Revit.DB.Parameter p = e.LookupParameter(OverrideParamName);
+            Parameter p = e.LookupParameter(OverrideParamName);
             if (p != null && p.StorageType == StorageType.Double && p.AsDouble() != 0)
             {
                 //Some parameter override may contain a negative as a default instead of a 0, we don't want to accidently export that.
