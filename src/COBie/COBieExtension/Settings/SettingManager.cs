@@ -50,7 +50,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// only tick parameters that already exist in these lists, so call this before loading
         /// settings that hold attributes.
         /// </summary>
-        public void InitializeAttributes(Autodesk.Revit.UI.UIDocument Doc)
+        public void InitializeAttributes(UIDocument Doc)
         {
             Attributes.GetAttributes(Doc);
         }
@@ -626,7 +626,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             {
                 // A category name that is not a member of the enum throws here and stops the rest
                 // of the import.
-                Autodesk.Revit.DB.BuiltInCategory bic = (Autodesk.Revit.DB.BuiltInCategory)Enum.Parse(typeof(Autodesk.Revit.DB.BuiltInCategory), ndCategorySetting.Attributes["BIC"].Value);
+                BuiltInCategory bic = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), ndCategorySetting.Attributes["BIC"].Value);
                 var catData = this.Attributes.catData.Where(x => x.Cat == bic).FirstOrDefault();
                 // Categories not found in the lists built by InitializeAttributes are skipped
                 // without an error.

@@ -36,7 +36,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// <summary>
         /// The content is fixed at construction and raises no change notification.
         /// </summary>
-        public System.Windows.FrameworkElement WizardContent { get { return _content; } }
+        public FrameworkElement WizardContent { get { return _content; } }
 
         /// <summary>
         /// Every page type except Finalize reads from mgr, so mgr must be non-null for those.

@@ -17,7 +17,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// Sets IsChecked on every category so the whole list is selected; a DataContext that is
         /// not SettingsAttributes, or a null catData, is swallowed and nothing changes.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Btn_SelectAll_Click(object sender, RoutedEventArgs e)
             {
             try
                 {
@@ -38,7 +38,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// Clears IsChecked on every category; failures are swallowed just as in the select-all
         /// handler.
         /// </summary>
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Btn_SelectNone_Click(object sender, RoutedEventArgs e)
             {
             try
                 {
