@@ -367,7 +367,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                 {
                     doc.LoadXml(xmlRefs);
                     var nl = doc.GetElementsByTagName("ContactReference");
-                    foreach (System.Xml.XmlNode node in nl)
+                    foreach (XmlNode node in nl)
                     {
                         // A ContactReference node without a RevitID or Email attribute throws
                         // here, and the loop stops at that node.

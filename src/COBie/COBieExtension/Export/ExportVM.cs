@@ -242,20 +242,17 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
         /// </summary>
         public PopupData puNew {
             get {
-                PopupData pu = SharedData.puReader.ExportPopups.Where(x => x.FieldName == "Create New").FirstOrDefault();
-                return pu;
+                return SharedData.puReader.ExportPopups.Where(x => x.FieldName == "Create New").FirstOrDefault();
             }
         }
         public PopupData puAppend {
             get {
-                PopupData pu = SharedData.puReader.ExportPopups.Where(x => x.FieldName == "AppendExisting").FirstOrDefault();
-                return pu;
+                return SharedData.puReader.ExportPopups.Where(x => x.FieldName == "AppendExisting").FirstOrDefault();
             }
         }
         public PopupData puExport {
             get {
-                PopupData pu = SharedData.puReader.ExportPopups.Where(x => x.FieldName == "ExportFile").FirstOrDefault();
-                return pu;
+                return SharedData.puReader.ExportPopups.Where(x => x.FieldName == "ExportFile").FirstOrDefault();
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;

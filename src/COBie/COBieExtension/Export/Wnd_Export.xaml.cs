@@ -26,7 +26,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
         /// Validates the path and mode before closing with DialogResult true; every failure path
         /// returns with the window still open.
         /// </summary>
-        private void button2_Click(object sender, RoutedEventArgs e)
+        private void btn_Export_Click(object sender, RoutedEventArgs e)
         {
             if (String.IsNullOrEmpty(myVM.FilePath))
             {
@@ -74,13 +74,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
             }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void btn_Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
             this.Close();
         }
 
-        private void button3_Click(object sender, RoutedEventArgs e)
+        private void btn_Browse_Click(object sender, RoutedEventArgs e)
         {
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.Title = "Select Location for New File";

@@ -32,17 +32,17 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
         }
 
         //Controls
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Btn_OK_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
             Close();
         }
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void Btn_Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             Close();
         }
-        private void button2_Click(object sender, RoutedEventArgs e)
+        private void Btn_CheckAll_Click(object sender, RoutedEventArgs e)
         {
             // Only types are checked here; category entries are left for the view model to update
             // from their types.
@@ -54,7 +54,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                 }
             }
         }
-        private void button3_Click(object sender, RoutedEventArgs e)
+        private void Btn_UncheckAll_Click(object sender, RoutedEventArgs e)
         {
             foreach (CategoryData myCatData in this.myContext.Categories)
             {
