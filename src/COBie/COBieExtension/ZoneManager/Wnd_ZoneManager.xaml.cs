@@ -51,7 +51,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 td.TitleAutoPrefix = false;
                 td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Skip Preview", "Do not generate the preview window, allowing the dialog to load faster.");    
                 td.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Load Preview", "Generate the preview window.  This will take additional load time but will allow visualization of the rooms/spaces on the dialog.");
-                Autodesk.Revit.UI.TaskDialogResult tdr = td.Show();
+                TaskDialogResult tdr = td.Show();
 
                 // Cancellation is disabled, so the result is always one of the two links. Only
                 // "Skip Preview" turns the preview off; otherwise ShowPreview keeps whatever value
@@ -177,12 +177,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     //Apply a temporary material to a floor type used to create the temporary floors that will be 
                     //sketched on each room within the model.  This step sets the thickness and a graphical material
                     //on the floor type so the rooms/spaces are easy to see.
-                    var RfTypes = from x in new FilteredElementCollector(Doc).OfClass(typeof(FloorType)).Cast<FloorType>()
+                    var FloorTypes = from x in new FilteredElementCollector(Doc).OfClass(typeof(FloorType)).Cast<FloorType>()
                                   where x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Floors && FloorHasCompoundStructure(x)
                                   select x;
 
                     //Get first floor type
-                    FloorType RT = RfTypes.FirstOrDefault();
+                    FloorType RT = FloorTypes.FirstOrDefault();
                     
                     //Remove any layers after the first, from the copy that is set back on RT below
                     CompoundStructure RTCS = RT.GetCompoundStructure();
@@ -196,7 +196,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
                     //Create a temporary material to use
                     ElementId mid = Material.Create(Doc, "##COBie Temp Display Material##");
-                    Autodesk.Revit.DB.Material m = (Autodesk.Revit.DB.Material)(Doc.GetElement(mid));
+                    Material m = (Material)(Doc.GetElement(mid));
                     m.Transparency = 60;
                     m.Color = new Autodesk.Revit.DB.Color(0, 255, 0);
                     // Layer 0 carries the green, 60% transparent material. Every floor type
@@ -216,19 +216,19 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     t.Commit();
 
                     //switch to the new transaction -- failure handling needed to apply sketch then delete it
-                    using (Transaction sk_Roofs = new Transaction(Doc, "Create Temporary Roofs"))
+                    using (Transaction sk_Floors = new Transaction(Doc, "Create Temporary Roofs"))
                     {
 
-                        sk_Roofs.Start();
+                        sk_Floors.Start();
 
                         //Setup failure handling to delete failures since we expect
                         //some to occur when the sketches are applied (overlapping rooms)
-                        FailureHandlingOptions FO = sk_Roofs.GetFailureHandlingOptions();
+                        FailureHandlingOptions FO = sk_Floors.GetFailureHandlingOptions();
                         // Overlapping room outlines make floor creation raise warnings. The
                         // preprocessor lets the transaction commit instead of stopping on them.
                         FloorsFailureProcessor FP = new FloorsFailureProcessor();
                         FO.SetFailuresPreprocessor(FP);
-                        sk_Roofs.SetFailureHandlingOptions(FO);
+                        sk_Floors.SetFailureHandlingOptions(FO);
 
                         
                         //Loop through each room and apply a floor to it
@@ -261,7 +261,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
                                         double Height = SE.get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble();
 
-                                        FloorType CurRoof;
+                                        FloorType CurFloorType;
                                         // Keys are exact doubles, so heights differing by any
                                         // fraction create separate types. For example, a 9.5
                                         // height produces a type named "height 9.5" whose layer 0
@@ -269,28 +269,28 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                                         if (Heights.ContainsKey(Height))
                                         {
                                             //Use pre-created floor type
-                                            CurRoof = Heights[Height];
+                                            CurFloorType = Heights[Height];
                                         }
                                         else
                                         {
                                             //Duplicate floor type and set new layer width
-                                            CurRoof = (FloorType)RT.Duplicate("height " + Height.ToString());
-                                            CompoundStructure cs = CurRoof.GetCompoundStructure();
+                                            CurFloorType = (FloorType)RT.Duplicate("height " + Height.ToString());
+                                            CompoundStructure cs = CurFloorType.GetCompoundStructure();
                                             cs.SetLayerWidth(0, Height);
-                                            CurRoof.SetCompoundStructure(cs);
-                                            Heights.Add(Height, CurRoof);
+                                            CurFloorType.SetCompoundStructure(cs);
+                                            Heights.Add(Height, CurFloorType);
                                         }
 
                                         // The last argument creates a non-structural floor. It is
                                         // placed on the room's own level.
-                                        Floor Rf = Doc.Create.NewFloor(TL, CurRoof, (Level)Doc.GetElement(SE.LevelId), false);
+                                        Floor TempFloor = Doc.Create.NewFloor(TL, CurFloorType, (Level)Doc.GetElement(SE.LevelId), false);
 
                                         //Associate the two together
-                                        myVM.RoomRoofMap.Add(SE.UniqueId, Rf.Id);
+                                        myVM.RoomFloorMap.Add(SE.UniqueId, TempFloor.Id);
                                         // The instance thickness is forced to the type's layer
                                         // width, which is the room height. A 10 ft room becomes a
                                         // 10 ft tall translucent block.
-                                        Rf.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).Set(CurRoof.GetCompoundStructure().GetLayerWidth(0));
+                                        TempFloor.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).Set(CurFloorType.GetCompoundStructure().GetLayerWidth(0));
 
                                 }
                                     catch
@@ -307,7 +307,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                         PreviewControl MyExplorer = new PreviewControl(Doc, TmpView.Id);
                         MyExplorer.IsManipulationEnabled = true;
 
-                        sk_Roofs.Commit();
+                        sk_Floors.Commit();
 
                         this.gd_PreviewControl.Children.Add(MyExplorer);
                     }
@@ -442,7 +442,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             ZoneData zData = myVM.Zones.Where(x => x.Spaces.Contains(myVM.SelectedSpace)).FirstOrDefault();
         }
 
-        private void avail_Always(object senter, CanExecuteRoutedEventArgs e)
+        private void avail_Always(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             // Marking the event handled stops WPF from routing the query further up the tree.
@@ -644,7 +644,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
         {
             // The search starts at the parent, so the child itself is never returned even if it
             // matches the type.
-            DependencyObject v = System.Windows.Media.VisualTreeHelper.GetParent(child);
+            DependencyObject v = VisualTreeHelper.GetParent(child);
 
             while (v != null && !typeOfParent.IsInstanceOfType(v))
             {

@@ -41,14 +41,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
 		public ObservableCollection<SpaceData> AllSpaces { get; private set; }
 
-		public Dictionary<string, ElementId> RoomRoofMap { get; set; }
+		public Dictionary<string, ElementId> RoomFloorMap { get; set; }
 
 		public IEnumerable<Object> TopItems
 		{
 			get {
 				IEnumerable<SpaceData> src = AllSpaces;
 
-				if (_unasigned)
+				if (_unassigned)
 				{
 					// A space counts as assigned if any zone lists it; this scans every zone for
 					// every space on each read.
@@ -100,15 +100,15 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 			}
 		}
 
-		private bool _unasigned;
+		private bool _unassigned;
 		public bool UnassignedOnly
 		{
-			get { return _unasigned; }
+			get { return _unassigned; }
 			set
 			{
-				if (_unasigned != value)
+				if (_unassigned != value)
 				{
-					_unasigned = value;
+					_unassigned = value;
 					OnPropertyChanged("UnassignedOnly");
 					OnPropertyChanged("TopItems");
 				}
@@ -219,7 +219,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 			CollectZones(RevDoc);
 
 			Zones.CollectionChanged += zonesChanged;
-			RoomRoofMap = new Dictionary<string, ElementId>();
+			RoomFloorMap = new Dictionary<string, ElementId>();
 
 			_preview = preview;
 
@@ -282,14 +282,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 							Element space = RevDoc.GetElement(sd.ID);
 							if (space != null)
 							{
-								// RoomRoofMap is keyed by UniqueId, matching SpaceData.ID; the
+								// RoomFloorMap is keyed by UniqueId, matching SpaceData.ID; the
 								// mapped element is selected, not the space.
-								if (RoomRoofMap.ContainsKey(space.UniqueId))
+								if (RoomFloorMap.ContainsKey(space.UniqueId))
 								{
-									var roof = RevDoc.GetElement(RoomRoofMap[space.UniqueId]);
-									if (roof != null)
+									var floor = RevDoc.GetElement(RoomFloorMap[space.UniqueId]);
+									if (floor != null)
 									{
-										ids.Add(roof.Id);
+										ids.Add(floor.Id);
 									}
 								}
 							}
@@ -315,7 +315,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
 					if (SelectedZone != null)
 					{
-						foreach (var kvp in RoomRoofMap)
+						foreach (var kvp in RoomFloorMap)
 						{
 							// Mapped elements of spaces in the zone are shown and all others
 							// hidden.
@@ -327,11 +327,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 					}
 					else
 					{
-						if(RoomRoofMap.ContainsKey(SelectedSpace.ID))
-							unhide.Add(RoomRoofMap[SelectedSpace.ID]);
+						if(RoomFloorMap.ContainsKey(SelectedSpace.ID))
+							unhide.Add(RoomFloorMap[SelectedSpace.ID]);
 
 						// Several spaces may map to one element, so duplicates are dropped.
-						hide = RoomRoofMap.Keys.Where(x => x != SelectedSpace.ID).Select(x => RoomRoofMap[x]).Distinct().ToList();
+						hide = RoomFloorMap.Keys.Where(x => x != SelectedSpace.ID).Select(x => RoomFloorMap[x]).Distinct().ToList();
 					}
 
 					using (Transaction t = new Transaction(RevDoc, "Isolate Change"))
@@ -351,7 +351,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 			else if(!IsolateInPreview)
 			{
 				// Turning isolate off shows every mapped element again.
-				var unhide = RoomRoofMap.Keys.Select(x => RoomRoofMap[x]).Distinct().ToList();
+				var unhide = RoomFloorMap.Keys.Select(x => RoomFloorMap[x]).Distinct().ToList();
 
 				if (unhide.Count > 0)
 				{
